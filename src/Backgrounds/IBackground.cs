@@ -1,0 +1,10 @@
+namespace NorbeRa.Backgrounds
+{
+    /*
+     * Interface representing a background
+     */
+    public interface IBackground : IRenderable
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorbeRa.Configuration
+{
+    public enum BackgroundType
+    {
+        SolidColour,
+        Picture
+    }
+}

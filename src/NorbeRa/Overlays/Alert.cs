@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using NorbeRa.AutoUpdate;
+using NorbeRa.Configuration;
+using NorbeRa.Helpers;
+using System.Xml;
+
+namespace NorbeRa.Overlays
+{
+    public class Alert : AutoUpdateBase, IOverlay, IRenderable
+    {
+        public const string AlertScrollingFlagName = "Alert::Scrolling";
+        public const string AlertScrollingAlignmentName = "Alert::TextAlign";
+        public const string AlertScrollingRectName = "Alert::ScrollingRectangle";
+
+        public static readonly Guid AlertID = new Guid("C13BC040-12FC-11DD-BD0B-0800200C9A66");
+
+        private List<string> m_messages;
+        private volatile bool m_enabled;
+
+        // Internal caching to reduce CPU usage.
+        private Dictionary<Size, Bitmap> m_cachedBitmaps;
+
+        public Alert()
+            : base(125, AutoUpdateMode.Automatic)
+        {
+            this.Name = "Alert";
+
+            this.m_messages = new List<string>();
+            this.m_enabled = false;
+
+            this.m_cachedBitmaps = new Dictionary<Size, Bitmap>();
+        }
+
+        public bool AddMessage(string message)
+        {
+            lock (this.m_messages)
+            {
+                if (!ContainsMessage(message))
+                {
+                    this.m_messages.Add(message);
+                    this.m_messages.Sort();
+
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public void RemoveMessage(string message)
+        {
+            lock (this.m_messages) { this.m_messages.Remove(message); }
+        }
+
+        public string[] AllMessages
+        {
+            get
+            {
+                lock (this.m_messages) { return this.m_messages.ToArray(); }
+            }
+        }
+
+        public override void SerialiseToSchedule(System.Xml.XmlDocument document, System.Xml.XmlElement content)
+        {
+            base.SerialiseToSchedule(document, content);
+        }
+
+        public static IContentItem DeserialiseFromSchedule(System.Xml.XmlElement content)
+        {
+            return null;
+        }
+
+        public override int ItemCount
+        {
+            get { return 0; }
+        }
+
+        public override void DrawToImage(Graphics graphics, ApplicationOptions options, IDictionary<string, object> state)
+        {
+            int droughtWidth = (int)graphics.VisibleClipBounds.Width;
+            int droughtHeight = (int)graphics.VisibleClipBounds.Height;
+
+            int top = 0;
+            if (NorbeRaSystem.Options.OverlayOptions.Alignment == TextAlignment.Bottom)
+            {
+                top = droughtHeight - droughtHeight / 10;
+            }
+
+            int height = droughtHeight / 10;
+            int left = droughtWidth / 10;
+            int width = droughtWidth - left - 8;
+
+            Rectangle fullRect = new Rectangle(
+                0,
+                top,
+                droughtWidth,
+                height);
+
+            RectangleF textRect = new RectangleF(
+                left,
+                top + 4,
+                width,
+                (float)height * 0.9f);
+
+            if (this.SelectedItem >= 0 &&
+                this.m_messages != null &&
+                this.SelectedItem < this.m_messages.Count)
+            {
+                string message = this.m_messages[this.SelectedItem];
+
+                Bitmap textDrawingSurface = null;
+
+                // Determine text size
+                int fullWidth;
+                Font font = DetermineFontSize(ref textRect, message, graphics, out fullWidth);
+
+                Size sized = new Size(fullWidth, (int)textRect.Height);
+                if (this.m_cachedBitmaps.ContainsKey(sized))
+                {
+                    // We've created a bitmap of the EXACT requried size - reuse it!
+                    textDrawingSurface = this.m_cachedBitmaps[sized];
+                }
+                else
+                {
+                    textDrawingSurface = new Bitmap(sized.Width, sized.Height);
+                    this.m_cachedBitmaps[sized] = textDrawingSurface;
+
+                    // Render to bitmap.
+                    StringFormat format = StringFormat.GenericTypographic;
+                    if (state.ContainsKey(AlertScrollingAlignmentName))
+                    {
+                        format.Alignment = (StringAlignment)state[AlertScrollingAlignmentName];
+                    }
+                    else
+                    {
+                        format.Alignment = StringAlignment.Far;
+                    }
+
+                    using (Graphics bitmapGraphics = Graphics.FromImage(textDrawingSurface))
+                    {
+                        bitmapGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+
+                        GraphicsHelpers.DrawString(
+                            bitmapGraphics,
+                            message,
+                            font,
+                            new RectangleF(0, 0, fullWidth, textRect.Height),
+                            NorbeRaSystem.Options.OverlayOptions,
+                            null,
+                            format);
+                    }
+                }
+
+                // Work out where the scrolling text goes.
+                RectangleF textDrawingRect = DoScrolling(graphics, textRect, message, fullWidth, state);
+
+                // Render to graphics.
+                graphics.FillRectangle(new SolidBrush(NorbeRaSystem.Options.OverlayOptions.BackgroundColour), fullRect);
+
+                graphics.Clip = new Region(textDrawingRect);
+                graphics.DrawImage(textDrawingSurface, textDrawingRect);
+            }
+        }
+
+        public Guid ID
+        {
+            get { return AlertID; }
+        }
+
+        public bool Enabled
+        {
+            get { return this.m_enabled; }
+            set
+            {
+                this.m_enabled = value;
+                if (this.m_enabled)
+                {
+                    base.Start();
+                }
+                else
+                {
+                    base.Stop();
+                }
+            }
+        }
+
+        public override object Clone()
+        {
+            Alert clone = new Alert();
+
+            clone.m_messages = new List<string>(this.m_messages);
+            clone.Enabled = this.Enabled;
+
+            base.CloneBaseItems(clone);
+            return clone;
+        }
+
+        protected override void UpdateNow()
+        {
+            // None...
+        }
+
+        public override bool Equals(IContentItem other)
+        {
+            if (!base.Equals(other))
+            {
+                return false;
+            }
+
+            if (!(other is Alert))
+            {
+                return false;
+            }
+
+            Alert otherAlert = (other as Alert);
+            if (otherAlert.AllMessages.Length != this.AllMessages.Length)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        private Font DetermineFontSize(
+            ref RectangleF textRect,
+            string fullMessage,
+            Graphics g,
+            out int fullWidth)
+        {
+            Font font = null;
+            float sz = 1.0f;
+
+            fullWidth = 0;
+
+            do
+            {
+                Font tmpFont = new Font(
+                    NorbeRaSystem.Options.OverlayOptions.FontName,
+                    sz,
+                    NorbeRaSystem.Options.OverlayOptions.FontStyle);
+
+                SizeF fullSize = g.MeasureString(fullMessage, tmpFont, Int32.MaxValue, StringFormat.GenericDefault);
+
+                if (fullSize.Height >= textRect.Height)
+                {
+                    // Too tall - "finish" on prev. value.
+                    font = new Font(
+                        NorbeRaSystem.Options.OverlayOptions.FontName,
+                        sz - 0.5F,
+                        NorbeRaSystem.Options.OverlayOptions.FontStyle);
+                }
+                else
+                {
+                    // else - "store" as widest yet.
+                    fullWidth = (int)fullSize.Width;
+
+                    // Increment.
+                    sz += 0.5F;
+                }
+            } while (font == null);
+
+            return font;
+        }
+
+        private RectangleF DoScrolling(Graphics graphics, RectangleF textRect, string fullMessage, int textWidth, IDictionary<string, object> state)
+        {
+            bool isScrolling = false;
+            if (state.ContainsKey(AlertScrollingFlagName))
+            {
+                isScrolling = (bool)state[AlertScrollingFlagName];
+            }
+
+            if (!isScrolling)
+            {
+                // First tick of scrolling - start at right.
+                state[AlertScrollingFlagName] = true;
+                state[AlertScrollingAlignmentName] = StringAlignment.Near;
+
+                RectangleF newRect = new RectangleF(textRect.Width, textRect.Top, textWidth, textRect.Height);
+                state[AlertScrollingRectName] = newRect;
+
+                return newRect;
+            }
+            else
+            {
+                // Moving along - work out how many pixels we move...
+                float movingPixelCount = textRect.Width / 100 * (float)(Math.Pow(2, 2 - NorbeRaSystem.Options.OverlayOptions.AutoUpdateSpeed));
+
+                // Grab the existing rect...
+                RectangleF rect = (RectangleF)state[AlertScrollingRectName];
+
+                float newLeft = rect.Left - movingPixelCount;
+
+                // Is the left actually "off screen"?
+                if (newLeft + textWidth <= 0)
+                {
+                    newLeft = graphics.VisibleClipBounds.Width;
+                }
+
+                rect = new RectangleF(newLeft, textRect.Top, textWidth, textRect.Height);
+
+                state[AlertScrollingRectName] = rect;
+
+                return rect;
+            }
+        }
+
+        private bool ContainsMessage(string message)
+        {
+            lock (this.m_messages)
+            {
+                return this.m_messages.Contains(message);
+            }
+        }
+
+    }
+}
