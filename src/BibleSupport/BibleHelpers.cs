@@ -73,3 +73,21 @@ namespace NorbeRa.BibleSupport
         IBible GetBible(string name);
     }
 }
+
+namespace NorbeRa.BibleSupport
+{
+    /// <summary>
+    /// A Bible read over the Internet, handed in by a plugin.
+    /// </summary>
+    public interface IInternetBible : IBible
+    {
+    }
+
+    public class InvalidBibleFileException : NorbeRaException
+    {
+        public InvalidBibleFileException(string format, params object[] args)
+            : base(string.Format(format, args))
+        {
+        }
+    }
+}

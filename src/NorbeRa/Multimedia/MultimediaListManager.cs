@@ -15,7 +15,7 @@ namespace NorbeRa.Multimedia
             String filename = MultimediaListManager.GetMultimediaKnownItemsFilename(type);
             try
             {
-                if (type == MultimediaFileType.Unknown)
+                if (type == MultimediaFileType.None)
                 {
                     Logger.Log(Level.Warn, "Attempt to persist unknown list of multimedia items");
                     return;

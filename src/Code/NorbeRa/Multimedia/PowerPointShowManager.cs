@@ -472,6 +472,9 @@ namespace NorbeRa.Multimedia
 
             try
             {
+                if (g_ppt == null)
+                    g_ppt = new Microsoft.Office.Interop.PowerPoint.Application();
+
                 m_presentation = g_ppt.Presentations.Open(
                     m_fullPath,
                     MsoTriState.msoTrue,
@@ -669,17 +672,4 @@ namespace NorbeRa.Multimedia
             return null;    
         }
         #endregion
-    }
-
-    /// <summary>
-    /// Represents the method of dealing with slideshow transitions in the PowerPoint slideshow. 
-    /// </summary>
-    public enum PowerPointShowMode
-    {
-        /// <summary>
-        /// The PowerPoint slideshow will automatically transition to the next slide after an 
-        /// interval that is set (by recording a presentation) in PowerPoint.
-        /// </summary>
-        UseTimings,
-    }
-}
+    }}
