@@ -339,7 +339,7 @@ namespace NorbeRa.BibleSupport
 
 					try
 					{
-						File.Delete(currentFilename);
+						File.Delete(Path.Combine(GetUserBiblePath(), currentFilename));
 					}
 					catch
 					{ }

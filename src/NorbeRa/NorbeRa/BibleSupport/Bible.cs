@@ -155,7 +155,7 @@ namespace NorbeRa.BibleSupport
                     if (protectedBible == null)
                     {
                         Logger.Log(log4net.Core.Level.Warn, "No license key was found for the Bible in {0}", Path.GetFileName(path));
-                        return;
+                        throw new InvalidBibleFileException("No license key was found for the Bible in '{0}'.", Path.GetFileName(path));
                     }
                     // Decrypt clear-text into memory before loading into XPath.
                     xmlStream = protectedBible.Decrypt(path);
