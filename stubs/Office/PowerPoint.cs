@@ -1,7 +1,7 @@
 // Stand-in for Microsoft PowerPoint and its interop assembly: PowerPoint is a host program that
 // can't run here and its interop assemblies are not served. It holds only what NorbeRa's
 // PowerPointShowManager calls. Like PowerPoint, one running instance serves every Application;
-// a slide export writes a blank PNG of the asked size in PowerPoint's place.
+// a slide export writes a blank white PNG of the asked size in PowerPoint's place.
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
@@ -103,6 +103,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             using (var bitmap = new Bitmap(ScaleWidth, ScaleHeight))
             {
+                using (var graphics = Graphics.FromImage(bitmap))
+                    graphics.Clear(Color.White);
                 bitmap.Save(FileName, ImageFormat.Png);
             }
         }

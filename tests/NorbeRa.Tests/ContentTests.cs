@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NorbeRa.AutoUpdate;
+using NorbeRa.Configuration;
+using NorbeRa.Helpers;
+using NorbeRa.Multimedia;
+using NorbeRa.Overlays;
+using NorbeRa.TextContent;
+using Xunit;
+
+namespace NorbeRa.Tests
+{
+    [Collection("AppData")]
+    public class ContentTests : AppDataTest
+    {
+        public ContentTests()
+        {
+            NorbeRaSystem.Options = new ApplicationOptions();
+        }
+
+        internal static string MakeImage(string folder, string name, int width, int height, Color colour)
+        {
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, name);
+            using (var bitmap = new Bitmap(width, height))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                    graphics.Clear(colour);
+                bitmap.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
+        private Slideshow MakeSlideshow()
+        {
+            string folder = Path.Combine(Scratch, "Harvest");
+            return new Slideshow(new[] { MakeImage(folder, "red.png", 10, 20, Color.Red), MakeImage(folder, "blue.png", 10, 20, Color.Blue) });
+        }
+
+        [Fact]
+        public void AScheduleOfASlideshowAndAQuickMessageSavesAndLoadsBack()
+        {
+            var schedule = new Schedule();
+            schedule.Items.Add(MakeSlideshow());
+            schedule.Items.Add(new QuickMessage("Welcome"));
+            Assert.True(schedule.HasChanged);
+            string file = Path.Combine(Scratch, "service.sch");
+
+            schedule.Save(file);
+            Assert.False(schedule.HasChanged);
+
+            Schedule loaded = Schedule.Load(file);
+            Assert.Equal(file, loaded.Filename);
+            Assert.False(loaded.HasChanged);
+            Assert.Equal(2, loaded.Items.Count);
+            Assert.True(schedule.Items.Zip(loaded.Items, (a, b) => a.Equals(b)).All(equal => equal));
+
+            ((QuickMessage)loaded.Items[1]).Message = "Welcome all";
+            Assert.True(loaded.HasChanged);
+            loaded.Items.RemoveAt(1);
+            Assert.True(loaded.HasChanged);
+        }
+
+        [Fact]
+        public void AScheduleItemWhoseClassIsMissingIsSkipped()
+        {
+            string file = Path.Combine(Scratch, "service.sch");
+            var schedule = new Schedule();
+            schedule.Items.Add(new QuickMessage("First"));
+            schedule.Items.Add(new QuickMessage("Second"));
+            schedule.Save(file);
+            string text = File.ReadAllText(file);
+            int second = text.LastIndexOf("NorbeRa.TextContent.QuickMessage");
+            File.WriteAllText(file, text.Remove(second, "NorbeRa.TextContent.QuickMessage".Length).Insert(second, "NorbeRa.TextContent.Gone"));
+
+            Assert.Equal(new[] { "First" }, Schedule.Load(file).Items.Cast<QuickMessage>().Select(m => m.Message));
+        }
+
+        [Fact]
+        public void AQuickMessageIsKeptOnDisk()
+        {
+            var message = new QuickMessage();
+            message.Message = "Tea after the service";
+
+            QuickMessage loaded = QuickMessage.LoadQuickMessage();
+            Assert.Equal("Tea after the service", loaded.Message);
+            Assert.Equal(new[] { "Tea after the service" }, loaded.Items);
+        }
+
+        [Fact]
+        public void ASlideshowIsNamedAfterItsFolderListsItsItemsWrapsAndKeepsItsScheduleForm()
+        {
+            Slideshow slideshow = MakeSlideshow();
+            Assert.Equal("Harvest", slideshow.Name);
+            Assert.Equal(2, slideshow.ItemCount);
+            Assert.Equal(new[] { "Harvest\r\n    red.png\r\n    blue.png" }, slideshow.Items);
+
+            slideshow.Update();
+            Assert.Equal(1, slideshow.SelectedItem);
+            slideshow.Update();
+            Assert.Equal(0, slideshow.SelectedItem);
+
+            slideshow.UpdateMode = AutoUpdateMode.Manual;
+            slideshow.UpdateInterval = 7000;
+            slideshow.Update();
+            Assert.Equal(0, slideshow.SelectedItem);
+            Assert.Equal(new[] { "red.png", "blue.png" }, slideshow.Items);
+
+            var schedule = new Schedule();
+            schedule.Items.Add(slideshow);
+            schedule.Save(Path.Combine(Scratch, "service.sch"));
+            var loaded = (Slideshow)Schedule.Load(Path.Combine(Scratch, "service.sch")).Items.Single();
+            Assert.Equal(slideshow.Paths, loaded.Paths);
+            Assert.Equal("Harvest", loaded.Name);
+            Assert.Equal(AutoUpdateMode.Manual, loaded.UpdateMode);
+            Assert.Equal(7000, loaded.UpdateInterval);
+            loaded.Dispose();
+            slideshow.Dispose();
+        }
+
+        [Fact]
+        public void ASlideshowDrawsTheSelectedImageInItsAspectRatio()
+        {
+            Slideshow slideshow = MakeSlideshow();
+            using (var bitmap = new Bitmap(100, 100))
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                slideshow.DrawToImage(graphics, new Dictionary<string, object>());
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(50, 50).ToArgb());
+                Assert.Equal(0, bitmap.GetPixel(10, 50).A);
+
+                slideshow.SelectedItem = 1;
+                slideshow.DrawToImage(graphics, new Dictionary<string, object>());
+                Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(50, 50).ToArgb());
+            }
+        }
+
+        [Theory]
+        [InlineData(TextAlignment.Top, 5, 100)]
+        [InlineData(TextAlignment.Bottom, 295, 100)]
+        public void AnAlertScrollsItsMessageLeftOnItsBand(int alignment, int bandRow, int clearRow)
+        {
+            NorbeRaSystem.Options.OverlayOptions.Alignment = alignment;
+            var alert = new Alert();
+            Assert.True(alert.AddMessage("Car HX12 has its lights on"));
+            Assert.True(alert.AddMessage("A child is waiting at the door"));
+            Assert.False(alert.AddMessage("A child is waiting at the door"));
+            Assert.Equal(new[] { "A child is waiting at the door", "Car HX12 has its lights on" }, alert.AllMessages);
+
+            var state = new Dictionary<string, object>();
+            using (var bitmap = new Bitmap(400, 300))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                    alert.DrawToImage(graphics, state);
+                Assert.Equal(NorbeRaSystem.Options.OverlayOptions.BackgroundColour.A, bitmap.GetPixel(2, bandRow).A);
+                Assert.Equal(0, bitmap.GetPixel(2, clearRow).A);
+            }
+            var first = (RectangleF)state[Alert.AlertScrollingRectName];
+
+            using (var bitmap = new Bitmap(400, 300))
+            using (var graphics = Graphics.FromImage(bitmap))
+                alert.DrawToImage(graphics, state);
+            var second = (RectangleF)state[Alert.AlertScrollingRectName];
+            Assert.True(second.Left < first.Left);
+            Assert.Equal(first.Top, second.Top);
+        }
+
+        [Fact]
+        public void TheUnlicensedOverlayDrawsItsText()
+        {
+            using (var bitmap = new Bitmap(400, 300))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                    new InvalidLicenseOverlay().DrawToImage(graphics, new Dictionary<string, object>());
+                bool drawn = false;
+                for (int x = 0; x < 400 && !drawn; x++)
+                    for (int y = 0; y < 300 && !drawn; y++)
+                        drawn = bitmap.GetPixel(x, y).R > 200 && bitmap.GetPixel(x, y).G < 100;
+                Assert.True(drawn);
+            }
+        }
+
+        [Fact]
+        public void LiveAndPreviewItemsKeepAClone()
+        {
+            var message = new QuickMessage("Notices");
+            IContentItem announcedLive = null, announcedPreview = null;
+            EventHandler<ContentItemChangedEventArgs> live = (s, e) => announcedLive = e.ContentItem;
+            EventHandler<ContentItemChangedEventArgs> preview = (s, e) => announcedPreview = e.ContentItem;
+            NorbeRaSystem.CurrentLiveItemChanged += live;
+            NorbeRaSystem.CurrentPreviewItemChanged += preview;
+            try
+            {
+                NorbeRaSystem.CurrentLiveItem = message;
+                NorbeRaSystem.CurrentPreviewItem = message;
+            }
+            finally
+            {
+                NorbeRaSystem.CurrentLiveItemChanged -= live;
+                NorbeRaSystem.CurrentPreviewItemChanged -= preview;
+            }
+
+            Assert.Same(message, announcedLive);
+            Assert.Same(message, announcedPreview);
+            Assert.NotSame(message, NorbeRaSystem.CurrentLiveItem);
+            Assert.NotSame(message, NorbeRaSystem.CurrentPreviewItem);
+            Assert.True(message.Equals(NorbeRaSystem.CurrentLiveItem));
+            Assert.True(message.Equals(NorbeRaSystem.CurrentPreviewItem));
+        }
+
+        [Fact]
+        public void TheDisplayManagerListsTheScreens()
+        {
+            IDisplay display = new WindowsFormsDisplayManager().Displays.First();
+            Screen screen = Screen.AllScreens.First();
+
+            Assert.Equal(Screen.AllScreens.Length, new WindowsFormsDisplayManager().Displays.Count);
+            Assert.Equal(1, display.Index);
+            Assert.Equal(screen.DeviceName, display.DeviceName);
+            Assert.Equal(string.Format("Screen 1 ({0}{1} x {2})", screen.Primary ? "primary, " : "", screen.Bounds.Width, screen.Bounds.Height), display.ToString());
+        }
+    }
+}

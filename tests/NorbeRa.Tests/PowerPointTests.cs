@@ -1,0 +1,91 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Microsoft.Win32;
+using NorbeRa.Configuration;
+using NorbeRa.Multimedia;
+using Xunit;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+
+namespace NorbeRa.Tests
+{
+    [Collection("AppData")]
+    public class PowerPointTests : AppDataTest
+    {
+        private const string InstallRoot = @"SOFTWARE\Microsoft\Office\16.0\PowerPoint\InstallRoot";
+
+        private readonly bool m_hadMicrosoftKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft") != null;
+
+        private void InstallPowerPoint(string executable)
+        {
+            string folder = Path.Combine(Scratch, "Office");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, executable), "");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstallRoot))
+                key.SetValue("Path", folder);
+        }
+
+        public override void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(m_hadMicrosoftKey ? @"SOFTWARE\Microsoft\Office" : @"SOFTWARE\Microsoft", false);
+            base.Dispose();
+        }
+
+        [Fact]
+        public void APresentationIsLoadedListedDrawnAndRun()
+        {
+            NorbeRaSystem.Options = new ApplicationOptions();
+            InstallPowerPoint("POWERPNT.EXE");
+            string file = Path.Combine(Scratch, "Easter.pptx");
+            File.WriteAllText(file, "slides");
+
+            Assert.True(PowerPointShowManager.PowerPointIsInstalled(out bool isViewer, out bool foundInterop));
+            Assert.False(isViewer);
+            Assert.True(foundInterop);
+
+            PowerPointShowManager show = PowerPointShowManager.LoadPresentation(file);
+            Assert.Equal("Easter.pptx", show.Name);
+            Assert.Equal(new[] { "Easter" }, show.Items);
+
+            using (var bitmap = new Bitmap(64, 48))
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.Red);
+                show.DrawToImage(graphics, null);
+                Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(10, 10).ToArgb());
+            }
+
+            show.SlideshowMode = PowerPointShowMode.Manual;
+            show.RunShow();
+            PowerPoint.Presentation presentation = new PowerPoint.Application().Presentations.Last();
+            Assert.Equal(PowerPoint.PpSlideShowAdvanceMode.ppSlideShowManualAdvance, presentation.SlideShowSettings.AdvanceMode);
+            Assert.NotNull(presentation.SlideShowWindow);
+
+            show.SlideshowMode = PowerPointShowMode.UseTimings;
+            show.RunShow();
+            Assert.Equal(PowerPoint.PpSlideShowAdvanceMode.ppSlideShowUseSlideTimings, presentation.SlideShowSettings.AdvanceMode);
+
+            var schedule = new Schedule();
+            schedule.Items.Add(show);
+            schedule.Save(Path.Combine(Scratch, "service.sch"));
+            var loaded = Assert.IsType<PowerPointShowManager>(Assert.Single(Schedule.Load(Path.Combine(Scratch, "service.sch")).Items));
+            Assert.Equal("Easter.pptx", loaded.Name);
+        }
+
+        [Fact]
+        public void TheViewerIsToldFromPowerPointAndNoPowerPointIsRefused()
+        {
+            string file = Path.Combine(Scratch, "Easter.pptx");
+            File.WriteAllText(file, "slides");
+            Assert.False(PowerPointShowManager.PowerPointIsInstalled(out _, out _));
+            Assert.Throws<NorbeRaException>(() => PowerPointShowManager.LoadPresentation(file));
+
+            InstallPowerPoint("PPTVIEW.EXE");
+            Assert.True(PowerPointShowManager.PowerPointIsInstalled(out bool isViewer, out _));
+            Assert.True(isViewer);
+            Assert.Equal(new[] { "Easter" }, PowerPointShowManager.LoadPresentation(file).Items);
+        }
+    }
+}
