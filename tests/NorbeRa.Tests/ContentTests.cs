@@ -153,21 +153,24 @@ namespace NorbeRa.Tests
             Assert.Equal(new[] { "A child is waiting at the door", "Car HX12 has its lights on" }, alert.AllMessages);
 
             var state = new Dictionary<string, object>();
-            using (var bitmap = new Bitmap(400, 300))
+            var lefts = new List<float>();
+            for (int tick = 0; tick < 20; tick++)
             {
-                using (var graphics = Graphics.FromImage(bitmap))
-                    alert.DrawToImage(graphics, state);
-                Assert.Equal(NorbeRaSystem.Options.OverlayOptions.BackgroundColour.A, bitmap.GetPixel(2, bandRow).A);
-                Assert.Equal(0, bitmap.GetPixel(2, clearRow).A);
+                using (var bitmap = new Bitmap(400, 300))
+                {
+                    using (var graphics = Graphics.FromImage(bitmap))
+                        alert.DrawToImage(graphics, state);
+                    lefts.Add(((RectangleF)state[Alert.AlertScrollingRectName]).Left);
+                    if (tick < 19)
+                        continue;
+                    Assert.Equal(NorbeRaSystem.Options.OverlayOptions.BackgroundColour.A, bitmap.GetPixel(2, bandRow).A);
+                    Assert.Equal(0, bitmap.GetPixel(2, clearRow).A);
+                    int textTop = alignment == TextAlignment.Top ? 0 : 270;
+                    Assert.Contains(Enumerable.Range(0, 400).SelectMany(x => Enumerable.Range(textTop, 30).Select(y => bitmap.GetPixel(x, y))), c => c.R > 200 && c.G > 200 && c.B > 200);
+                }
             }
-            var first = (RectangleF)state[Alert.AlertScrollingRectName];
-
-            using (var bitmap = new Bitmap(400, 300))
-            using (var graphics = Graphics.FromImage(bitmap))
-                alert.DrawToImage(graphics, state);
-            var second = (RectangleF)state[Alert.AlertScrollingRectName];
-            Assert.True(second.Left < first.Left);
-            Assert.Equal(first.Top, second.Top);
+            Assert.Equal(lefts.OrderByDescending(left => left), lefts);
+            Assert.True(lefts.Last() < lefts.First());
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace NorbeRa.Multimedia
                     break;
             }
 
-            return validTypes.Contains(Path.GetExtension(filename.ToLower()));
+            return Array.IndexOf(validTypes.Split(';'), Path.GetExtension(filename.ToLower())) >= 0;
         }
     }
 }
