@@ -887,6 +887,7 @@ namespace NorbeRa.TextContent
 		        NorbeRaSystem.Options.GeneralOptions.UseAccentSafeSearching)
 		    {
 		        matchHaystack = StringHelpers.RemoveDiacritics(haystack, true, false);
+		        needle = StringHelpers.RemoveDiacritics(needle, true, false);
 		    }
 		    else
 		    {
@@ -916,6 +917,11 @@ namespace NorbeRa.TextContent
 					{
 						m_mediaPlayer.Position = TimeSpan.FromMilliseconds(0);
 						m_mediaPlayer.Play();
+					}
+					else
+					{
+						this.Stop();
+						this.Stopped?.Invoke(this, EventArgs.Empty);
 					}
 				};
 				m_mediaPlayer.Play();
