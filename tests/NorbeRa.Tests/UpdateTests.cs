@@ -71,7 +71,7 @@ namespace NorbeRa.Tests
         }
 
         [Fact]
-        public void ADownloadedBibleIsInstalledInPlaceOfTheEarlierVersion()
+        public async Task ADownloadedBibleIsInstalledInPlaceOfTheEarlierVersion()
         {
             var manager = new BibleManager();
             manager.InstallBible(WriteBible("TST-1-0-0.xml", "TST", "Test Bible"), out _, out _);
@@ -106,7 +106,7 @@ namespace NorbeRa.Tests
             finally
             {
                 listener.Stop();
-                server.Wait(5000);
+                await server;
             }
         }
     }
