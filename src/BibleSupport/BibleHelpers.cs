@@ -72,10 +72,7 @@ namespace NorbeRa.BibleSupport
 
         IBible GetBible(string name);
     }
-}
 
-namespace NorbeRa.BibleSupport
-{
     /// <summary>
     /// A Bible read over the Internet, handed in by a plugin.
     /// </summary>

@@ -672,4 +672,5 @@ namespace NorbeRa.Multimedia
             return null;    
         }
         #endregion
-    }}
+    }
+}
