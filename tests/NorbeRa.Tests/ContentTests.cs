@@ -85,11 +85,20 @@ namespace NorbeRa.Tests
         public void AQuickMessageIsKeptOnDisk()
         {
             var message = new QuickMessage();
+            message.Options.FontHeight = 40;
+            message.BackgroundOptions.Colour = Color.Navy;
             message.Message = "Tea after the service";
+            string file = Path.Combine(NorbeRaSystem.ApplicationDataFolder, "QuickMessages.txt");
+            string saved = File.ReadAllText(file);
 
-            QuickMessage loaded = QuickMessage.LoadQuickMessage();
-            Assert.Equal("Tea after the service", loaded.Message);
-            Assert.Equal(new[] { "Tea after the service" }, loaded.Items);
+            for (int load = 0; load < 2; load++)
+            {
+                QuickMessage loaded = QuickMessage.LoadQuickMessage();
+                Assert.Equal(new[] { "Tea after the service" }, loaded.Items);
+                Assert.Equal(40, loaded.Options.FontHeight);
+                Assert.Equal(Color.Navy.ToArgb(), loaded.BackgroundOptions.Colour.ToArgb());
+                Assert.Equal(saved, File.ReadAllText(file));
+            }
         }
 
         [Fact]

@@ -15,6 +15,10 @@ namespace NorbeRa.TextContent
 
         private string _message;
 
+        // Set while LoadQuickMessage reads the file, so that the Message setter does not write it.
+        [ThreadStatic]
+        private static bool _loading;
+
         #endregion
 
         /// <summary>
@@ -47,7 +51,8 @@ namespace NorbeRa.TextContent
             set
             {
                 _message = value;
-                SaveToFile(this);
+                if (!_loading)
+                    SaveToFile(this);
             }
         }
 
@@ -60,6 +65,7 @@ namespace NorbeRa.TextContent
                 XmlReaderSettings settings = new XmlReaderSettings();
                 XmlSerializer s = new XmlSerializer(typeof(QuickMessage));
 
+                _loading = true;
                 using (XmlReader r = XmlReader.Create(GetQuickMessagePath(), settings))
                 {
                     return (s.Deserialize(r) as QuickMessage) ?? new QuickMessage();
@@ -68,6 +74,10 @@ namespace NorbeRa.TextContent
             catch (Exception ex)
             {
                 Logger.Log("Failed to load quick message. {0}", ex.Message);
+            }
+            finally
+            {
+                _loading = false;
             }
 
             return new QuickMessage();
