@@ -33,19 +33,22 @@ namespace NorbeRa.Tests
             base.Dispose();
         }
 
-        [Fact]
-        public void APresentationIsLoadedListedDrawnAndRun()
+        private PowerPointShowManager LoadInPowerPoint(string name)
         {
             NorbeRaSystem.Options = new ApplicationOptions();
             InstallPowerPoint("POWERPNT.EXE");
-            string file = Path.Combine(Scratch, "Easter.pptx");
+            string file = Path.Combine(Scratch, name);
             File.WriteAllText(file, "slides");
+            return PowerPointShowManager.LoadPresentation(file);
+        }
 
+        [Fact]
+        public void APresentationIsLoadedListedDrawnAndRun()
+        {
+            PowerPointShowManager show = LoadInPowerPoint("Easter.pptx");
             Assert.True(PowerPointShowManager.PowerPointIsInstalled(out bool isViewer, out bool foundInterop));
             Assert.False(isViewer);
             Assert.True(foundInterop);
-
-            PowerPointShowManager show = PowerPointShowManager.LoadPresentation(file);
             Assert.Equal("Easter.pptx", show.Name);
             Assert.Equal(new[] { "Easter" }, show.Items);
 
@@ -72,6 +75,29 @@ namespace NorbeRa.Tests
             schedule.Save(Path.Combine(Scratch, "service.sch"));
             var loaded = Assert.IsType<PowerPointShowManager>(Assert.Single(Schedule.Load(Path.Combine(Scratch, "service.sch")).Items));
             Assert.Equal("Easter.pptx", loaded.Name);
+        }
+
+        [Fact]
+        public void ARunningShowStopsAndCanRunAgain()
+        {
+            PowerPointShowManager show = LoadInPowerPoint("Advent.pptx");
+            int runs = 0;
+            show.ContentUpdated += (s, e) => runs++;
+            var presentations = new PowerPoint.Application().Presentations;
+
+            show.RunShow();
+            Assert.Equal(1, runs);
+            PowerPoint.Presentation first = presentations.Last();
+
+            show.StopShow();
+            Assert.DoesNotContain(first, presentations);
+            Assert.Null(first.SlideShowWindow);
+
+            show.RunShow();
+            Assert.Equal(2, runs);
+            Assert.NotSame(first, presentations.Last());
+            Assert.NotNull(presentations.Last().SlideShowWindow);
+            show.StopShow();
         }
 
         [Fact]

@@ -535,7 +535,8 @@ namespace NorbeRa.Multimedia
                 finally
                 {
                     // Attempt to free the COM resources, even if the above code fails
-                    Marshal.ReleaseComObject(m_presentation);
+                    if (Marshal.IsComObject(m_presentation))
+                        Marshal.ReleaseComObject(m_presentation);
                     m_presentation = null;
                     m_running = false;
                 }
