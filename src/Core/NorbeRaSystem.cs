@@ -232,6 +232,7 @@ namespace NorbeRa
             Overlays = new List<IOverlay>();
 
             Overlays.Add(new Alert());
+            Overlays.Add(new InvalidLicenseOverlay());
 
             Logger.Log("LEAVE: NorbeRaSystem.InitialiseOverlays");
         }
