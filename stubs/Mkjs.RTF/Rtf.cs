@@ -1,7 +1,7 @@
 // Stand-in for the Mkjs.RTF library, which no registry serves: only the members that NorbeRa's
 // Song and Rtf2Bitmap call. The RTF is parsed by the RtfPipe package; this file turns its groups
 // into one section of one page of paragraphs, each a list of runs of equally formatted text
-// (\b \i \ul \strike \cf), split at \par.
+// (\b \i \ul \strike \cf), split at \par; \line gives a line break and \tab a tab.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,6 +70,14 @@ namespace Mkjs.RTF
                 else if (token is TextToken text)
                 {
                     paragraphs[paragraphs.Count - 1].Append(text.Value, format);
+                }
+                else if (token is LineBreak)
+                {
+                    paragraphs[paragraphs.Count - 1].Append("\r\n", format);
+                }
+                else if (token is Tab)
+                {
+                    paragraphs[paragraphs.Count - 1].Append("\t", format);
                 }
                 else if (token is ParagraphBreak)
                 {

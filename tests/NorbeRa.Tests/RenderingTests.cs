@@ -35,7 +35,7 @@ namespace NorbeRa.Tests
         private static bool IsBlue(Color c) => c.B > 200 && c.R < 60 && c.G < 60;
 
         [Fact]
-        public void Rtf2BitmapDrawsAColouredBoldWordInItsColour()
+        public void Rtf2BitmapDrawsAColouredBoldWordInItsColourAndKeepsLineBreaksAndTabs()
         {
             const string rtf = @"{\rtf1\ansi{\fonttbl{\f0 Arial;}}{\colortbl ;\red255\green0\blue0;}\pard plain \cf1\b red\b0\cf0  white\par}";
             using (Bitmap bitmap = Draw(400, 100, g => new Rtf2Bitmap(g, new TextOptions { FontHeight = 50 }, new RectangleF(0, 0, 400, 100)).RenderText(rtf, 0)))
@@ -43,6 +43,17 @@ namespace NorbeRa.Tests
                 Assert.True(Pixels(bitmap, IsRed).Count > 20);
                 Assert.True(Pixels(bitmap, c => c.R > 200 && c.G > 200 && c.B > 200).Count > 20);
             }
+
+            Func<string, Size> inkSize = text =>
+            {
+                using (Bitmap bitmap = Draw(400, 200, g => new Rtf2Bitmap(g, new TextOptions { FontHeight = 40 }, new RectangleF(0, 0, 400, 200)).RenderText(text, 0)))
+                {
+                    List<Point> ink = Pixels(bitmap, c => c.A > 128);
+                    return new Size(ink.Max(p => p.X) - ink.Min(p => p.X), ink.Max(p => p.Y) - ink.Min(p => p.Y));
+                }
+            };
+            Assert.True(inkSize(@"{\rtf1 Word\line Word\par}").Height > 2 * inkSize(@"{\rtf1 Word\par}").Height);
+            Assert.True(inkSize(@"{\rtf1 A\tab B\par}").Width > inkSize(@"{\rtf1 A B\par}").Width);
         }
 
         [Fact]
