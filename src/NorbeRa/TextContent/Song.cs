@@ -573,7 +573,7 @@ namespace NorbeRa.TextContent
 		{
 			get
 			{
-				return (int)(m_mediaPlayer?.Volume ?? 0);
+				return (int)Math.Round((m_mediaPlayer?.Volume ?? 0) * 100);
 			}
 			set
 			{
