@@ -34,7 +34,8 @@ namespace NorbeRa.AutoUpdate
             set 
             { 
                 m_updateInterval = value;
-                Start();
+                if (m_updateMode != AutoUpdateMode.Manual)
+                    Start();
             }
         }
 
@@ -63,7 +64,7 @@ namespace NorbeRa.AutoUpdate
 
         public virtual void Update()
         {
-            if (UpdateMode == AutoUpdateMode.Automatic)
+            if ((UpdateMode & (AutoUpdateMode.Automatic | AutoUpdateMode.Manual)) != 0)
                  OnUpdateTimerFired(null);
         }
 

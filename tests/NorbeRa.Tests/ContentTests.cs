@@ -115,9 +115,13 @@ namespace NorbeRa.Tests
             Assert.Equal(0, slideshow.SelectedItem);
 
             slideshow.UpdateMode = AutoUpdateMode.Manual;
-            slideshow.UpdateInterval = 7000;
+            int updates = 0;
+            slideshow.ContentUpdated += (s, e) => updates++;
+            slideshow.UpdateInterval = 50;
             slideshow.Update();
+            System.Threading.Thread.Sleep(300);
             Assert.Equal(0, slideshow.SelectedItem);
+            Assert.Equal(1, updates);
             Assert.Equal(new[] { "red.png", "blue.png" }, slideshow.Items);
 
             var schedule = new Schedule();
@@ -127,7 +131,7 @@ namespace NorbeRa.Tests
             Assert.Equal(slideshow.Paths, loaded.Paths);
             Assert.Equal("Harvest", loaded.Name);
             Assert.Equal(AutoUpdateMode.Manual, loaded.UpdateMode);
-            Assert.Equal(7000, loaded.UpdateInterval);
+            Assert.Equal(50, loaded.UpdateInterval);
             loaded.Dispose();
             slideshow.Dispose();
         }
@@ -146,6 +150,13 @@ namespace NorbeRa.Tests
                 slideshow.SelectedItem = 1;
                 slideshow.DrawToImage(graphics, new Dictionary<string, object>());
                 Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(50, 50).ToArgb());
+
+                var empty = new Slideshow(new string[0]);
+                int updates = 0;
+                empty.ContentUpdated += (s, e) => updates++;
+                empty.DrawToImage(graphics, new Dictionary<string, object>());
+                empty.Update();
+                Assert.Equal(1, updates);
             }
         }
 

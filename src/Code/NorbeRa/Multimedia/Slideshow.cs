@@ -49,7 +49,8 @@ namespace NorbeRa.Multimedia
                 int i = this.SelectedItem;
                 if ((i < m_imageCache.Length) && (m_imageCache[i] == null))
                     m_imageCache[i] = Image.FromFile(this.Paths[i]);
-                GraphicsHelpers.DrawImageInCorrectAspectRatio(graphics, m_imageCache[i]);
+                if (i < m_imageCache.Length)
+                    GraphicsHelpers.DrawImageInCorrectAspectRatio(graphics, m_imageCache[i]);
             }
         }
         #endregion
@@ -170,7 +171,7 @@ namespace NorbeRa.Multimedia
 
         protected override void UpdateNow()
         {
-            if (this.UpdateMode == AutoUpdateMode.Automatic)
+            if (this.UpdateMode == AutoUpdateMode.Automatic && this.Paths.Length > 0)
             {
                 this.SelectedItem = (this.SelectedItem + 1) % this.Paths.Length;
             }
