@@ -52,6 +52,12 @@ namespace NorbeRa.Tests
             Assert.Equal("Easter.pptx", show.Name);
             Assert.Equal(new[] { "Easter" }, show.Items);
 
+            var presentations = new PowerPoint.Application().Presentations;
+            var clone = (PowerPointShowManager)show.Clone();
+            PowerPoint.Presentation cloned = presentations.Last();
+            clone.Dispose();
+            Assert.DoesNotContain(cloned, presentations);
+
             using (var bitmap = new Bitmap(64, 48))
             using (var graphics = Graphics.FromImage(bitmap))
             {
@@ -111,7 +117,24 @@ namespace NorbeRa.Tests
             InstallPowerPoint("PPTVIEW.EXE");
             Assert.True(PowerPointShowManager.PowerPointIsInstalled(out bool isViewer, out _));
             Assert.True(isViewer);
-            Assert.Equal(new[] { "Easter" }, PowerPointShowManager.LoadPresentation(file).Items);
+            PowerPointShowManager show = PowerPointShowManager.LoadPresentation(file);
+            Assert.Equal(new[] { "Easter" }, show.Items);
+
+            var schedule = new Schedule();
+            schedule.Items.Add(show);
+            schedule.Save(Path.Combine(Scratch, "service.sch"));
+            int open = new PowerPoint.Application().Presentations.Count();
+            var loaded = (PowerPointShowManager)Schedule.Load(Path.Combine(Scratch, "service.sch")).Items.Single();
+            Assert.Equal(open, new PowerPoint.Application().Presentations.Count());
+
+            string viewer = Path.Combine(Scratch, "Office", "PPTVIEW.EXE");
+            System.Diagnostics.Process.Start("chmod", "+x " + viewer).WaitForExit();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Office\14.0\Common\InstallRoot"))
+                key.SetValue("Path", Path.GetDirectoryName(viewer));
+            bool ended = false;
+            loaded.ShowEnded += (s, e) => ended = true;
+            loaded.RunShow();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => ended, 5000));
         }
     }
 }

@@ -296,7 +296,7 @@ namespace NorbeRa.Multimedia
                 return null;
             }
 
-            return new PowerPointShowManager(path.InnerXml, false);
+            return LoadPresentation(path.InnerXml);
         }
         #endregion
 
@@ -521,7 +521,7 @@ namespace NorbeRa.Multimedia
         /// </summary>
         private void ClosePowerPointUsingInterop()
         {
-            if ((m_presentation != null) && m_running)
+            if (m_presentation != null)
             {
                 try
                 {
@@ -554,6 +554,7 @@ namespace NorbeRa.Multimedia
             ProcessStartInfo pptProcessStart = new ProcessStartInfo(this.GetPowerPointViewerPath(), m_fullPath);
             Process pptProcess = new Process();
             pptProcess.StartInfo = pptProcessStart;
+            pptProcess.EnableRaisingEvents = true;
 
             // If the process starts, add an event handler to notify the 
             // when the process ends (i.e. the presentation is finished or cancelled)
@@ -611,6 +612,7 @@ namespace NorbeRa.Multimedia
             }
             catch
             {
+                throw;
             }
         }
 
