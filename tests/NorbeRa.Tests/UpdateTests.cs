@@ -101,6 +101,10 @@ namespace NorbeRa.Tests
                 FileDownloader.CleanupTempDownloadFile(downloaded);
                 Assert.False(File.Exists(downloaded));
 
+                Task<string> notExpectingTheEnd = Task.Run(() => FileDownloader.DownloadFile(download.Uri, download.Size, p => Assert.NotNull(p)));
+                Assert.Same(notExpectingTheEnd, await Task.WhenAny(notExpectingTheEnd, Task.Delay(5000)));
+                FileDownloader.CleanupTempDownloadFile(await notExpectingTheEnd);
+
                 Assert.Throws<WebException>(() => FileDownloader.DownloadFile(Host + "/dodownload.php?file=missing.xml", 10, null));
             }
             finally

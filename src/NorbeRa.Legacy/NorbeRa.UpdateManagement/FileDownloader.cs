@@ -61,13 +61,15 @@ namespace NorbeRa.UpdateManagement
 					}
 					else if (action != null)
 						action(null);
-						
-					// Signal done
-					downloadDoneEvt.Set();
 				}	
 				catch (Exception ex)
 				{
 					Logger.Log(log4net.Core.Level.Error, "Error completing download of file from {0}. {1}", uri, ex.Message);
+				}
+				finally
+				{
+					// Signal done
+					downloadDoneEvt.Set();
 				}
 			};
 
