@@ -107,6 +107,14 @@ namespace NorbeRa.Tests
                 Assert.Equal(0, bitmap.GetPixel(5, 20).R);
                 Assert.Equal(255, bitmap.GetPixel(35, 20).R);
             }
+
+            using (Bitmap bitmap = Draw(40, 40, g => { g.Clear(Color.Black); g.FillRectangle(Brushes.White, 10, 0, 30, 40); }))
+            {
+                bitmap.Blur(new Rectangle(0, 0, 20, 40), 3);
+                Assert.InRange(bitmap.GetPixel(10, 20).R, 30, 225);
+                Assert.Equal(0, bitmap.GetPixel(2, 20).R);
+                Assert.Equal(255, bitmap.GetPixel(30, 20).R);
+            }
         }
 
         [Fact]

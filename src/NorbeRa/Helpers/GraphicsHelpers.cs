@@ -19,6 +19,7 @@ namespace NorbeRa.Helpers {
             int* pixel = (int*) srcData.Scan0;
             int width = srcData.Width;
             int height = srcData.Height;
+            int stride = srcData.Stride / 4;
 
             // Get the indexes of the last pixels along the x and y.
             int lastX = width - 1;
@@ -48,7 +49,7 @@ namespace NorbeRa.Helpers {
                 // Initialise with the first values in the row i.e. each pixel 
                 // to the left of the image.
                 for (int x = -radius; x <= radius; x++) {
-                    pixel = ((int*)srcData.Scan0) + (n + Math.Min(lastX, Math.Max(x, 0)));
+                    pixel = ((int*)srcData.Scan0) + (y * stride + Math.Min(lastX, Math.Max(x, 0)));
                     sumR += (*pixel & 16711680) >> 16;
                     sumG += (*pixel & 65280) >> 8;
                     sumB += *pixel & 255;
@@ -65,8 +66,8 @@ namespace NorbeRa.Helpers {
                         indicesY[x] = Math.Max(x - radius, 0);
                     }
 
-                    int p1 = *(((int*)srcData.Scan0) + (y * width) + indicesX[x]);
-                    int p2 = *(((int*)srcData.Scan0) + (y * width) + indicesY[x]);
+                    int p1 = *(((int*)srcData.Scan0) + (y * stride) + indicesX[x]);
+                    int p2 = *(((int*)srcData.Scan0) + (y * stride) + indicesY[x]);
 
                     sumR += ((p1 & 16711680) - (p2 & 16711680)) >> 16;
                     sumG += ((p1 & 65280) - (p2 & 65280)) >> 8;
@@ -109,7 +110,7 @@ namespace NorbeRa.Helpers {
                     sumR += tempR[i1] - tempR[i2];
                     sumG += tempG[i1] - tempG[i2];
                     sumB += tempB[i1] - tempB[i2];
-                    n2 += width;
+                    n2 += stride;
                 }
             }
 
