@@ -57,6 +57,26 @@ namespace NorbeRa.Tests
         }
 
         [Fact]
+        public void Rtf2BitmapWrapsABlockThatDoesNotFitWholeAndBreaksAWordWiderThanTheLine()
+        {
+            var options = new TextOptions { FontHeight = 10, WrapText = true, HorizontalAlignment = StringAlignment.Near, VerticalAlignment = StringAlignment.Near };
+            Func<string, List<Point>> ink = rtf =>
+            {
+                using (Bitmap bitmap = Draw(200, 400, g => new Rtf2Bitmap(g, options, new RectangleF(0, 0, 200, 400)).RenderText(rtf, 0)))
+                    return Pixels(bitmap, c => c.A > 128);
+            };
+            Func<IEnumerable<Point>, int> width = points => points.Max(p => p.X) - points.Min(p => p.X);
+
+            List<Point> wrapped = ink(@"{\rtf1 Amazed {\b heart}\par}");
+            int middle = (wrapped.Min(p => p.Y) + wrapped.Max(p => p.Y)) / 2;
+            Assert.InRange(width(wrapped.Where(p => p.Y > middle)) - width(ink(@"{\rtf1 {\b heart}\par}")), -1, 1);
+
+            List<Point> broken = ink(@"{\rtf1 Amazed supercalifragilisticexpialidocious\par}");
+            Assert.True(broken.Max(p => p.X) < 200);
+            Assert.True(broken.Max(p => p.Y) - broken.Min(p => p.Y) > 100);
+        }
+
+        [Fact]
         public void Rtf2BitmapDrawsEachPartWithItsStyles()
         {
             const string rtf = @"{\rtf1\ansi{\colortbl ;\red0\green0\blue255;}\pard Word\par\par\b Word\b0\par\par\i Word\i0\par\par\ul Word\ulnone\par\par\strike Word\strike0\par\par\cf1 Word\cf0\par}";

@@ -116,7 +116,7 @@ namespace NorbeRa
                     StringFormat options = InitialiseStringFormat();
                     string charsToMeasure = plainText.Substring(firstUsedCharInBlock, lastCharInBlock - firstUsedCharInBlock);
                     sizeToUse = GraphicsHelpers.MeasureString(m_graphics, charsToMeasure, font, bounds, m_textOptions, options);
-                    if (location.X + sizeToUse.Width < bounds.Width)
+                    if (location.X + sizeToUse.Width < bounds.Width || (location.X == 0 && lastCharInBlock == firstUsedCharInBlock + 1))
                     {
                         // It fits
                         location.X += sizeToUse.Width;
@@ -124,16 +124,22 @@ namespace NorbeRa
                         currentLine.UpdateLineSize(location.X, sizeToUse.Height);
                         allFits = true;
                     }
-                    else if (lastCharInBlock > 0)
+                    else if (lastCharInBlock > firstUsedCharInBlock)
                     {
                         // It doesn't fit, but we're wrapping, so move back to the last whitespace char and try again
-                        while (lastCharInBlock > 0 && !char.IsWhiteSpace(plainText[lastCharInBlock - 1]))
+                        int triedLastChar = lastCharInBlock;
+                        while (lastCharInBlock > firstUsedCharInBlock && !char.IsWhiteSpace(plainText[lastCharInBlock - 1]))
                         {
                             --lastCharInBlock;
                         }
-                        while (lastCharInBlock > 0 && char.IsWhiteSpace(plainText[lastCharInBlock - 1]))
+                        while (lastCharInBlock > firstUsedCharInBlock && char.IsWhiteSpace(plainText[lastCharInBlock - 1]))
                         {
                             --lastCharInBlock;
+                        }
+                        // A word wider than a whole line is broken where it stops fitting
+                        if (location.X == 0 && lastCharInBlock == firstUsedCharInBlock)
+                        {
+                            lastCharInBlock = triedLastChar - 1;
                         }
                         allFits = false;
                     }
@@ -159,7 +165,7 @@ namespace NorbeRa
                     if (m_textOptions.WrapText)
                     {
                         firstUnusedCharBlock = charBlock;
-                        lastUsedChar = Math.Max(0, lastCharInBlock - 1);
+                        lastUsedChar = lastCharInBlock - 1;
                         return false;
                     }
                     else
