@@ -581,7 +581,7 @@ namespace NorbeRa
 				// Copy only if the supplied file was a rooted file, otherwise it's probably going to
 				// be a file that already exists in the store.
 
-				if (Path.IsPathRooted(song.StoreSoundTrackFileName))
+				if (Path.IsPathRooted(song.StoreSoundTrackFileName) && Path.GetFullPath(song.StoreSoundTrackFileName) != Path.GetFullPath(storeTrackFile))
 				{
 					if (File.Exists(storeTrackFile) == true)
 						Logger.Log(Level.Warn, "A sound track file in the database called {0} will be replaced.", trackFile);

@@ -71,6 +71,10 @@ namespace NorbeRa.Rendering
 				stateInfo["CachedBackground"] = backgroundImage;
 			}
 			graphics.DrawImageUnscaled(backgroundImage, 0, 0);
+			if (stateInfo == null)
+			{
+				backgroundImage.Dispose();
+			}
 		}
 	}
 }

@@ -802,7 +802,7 @@ namespace NorbeRa.TextContent
 			readingBlock = false;
 			currentTag = null;
 			part = new StringBuilder();
-			itemIndex++;
+			itemIndex = m_lyricParts.Count;
 		}
 
 		private void DrawAuthorsAndCopyright(Graphics graphics, ApplicationOptions options, TextOptions textOptions)
