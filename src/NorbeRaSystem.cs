@@ -168,9 +168,9 @@ namespace NorbeRa
         {
             try
             {
-                RegistryKey swKey = Registry.CurrentUser.OpenSubKey(@"Software\NorbeRa", allowWrite);
+                RegistryKey swKey = Registry.CurrentUser.OpenSubKey(Constants.AppRegKey, allowWrite);
                 if (swKey == null)
-                    swKey = Registry.CurrentUser.CreateSubKey(@"Software\NorbeRa");
+                    swKey = Registry.CurrentUser.CreateSubKey(Constants.AppRegKey);
                 return swKey;
             }
             catch (Exception ex) 
@@ -189,7 +189,7 @@ namespace NorbeRa
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorbeRa");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.NorbeRa);
                 
             }
         }
@@ -208,7 +208,7 @@ namespace NorbeRa
 
                 fileAppender.File = Path.Combine(
                         Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), 
-                        Path.Combine("NorbeRa", Path.GetFileName(fileAppender.File)));
+                        Path.Combine(Constants.NorbeRa, Path.GetFileName(fileAppender.File)));
 
                 fileAppender.ActivateOptions();
             }

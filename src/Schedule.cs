@@ -30,17 +30,17 @@ namespace NorbeRa
 			XmlDocument xmlDoc = new XmlDocument();
 			xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", ""));
 
-			XmlElement scheduleNode = xmlDoc.CreateElement("Schedule");
+			XmlElement scheduleNode = xmlDoc.CreateElement(Constants.ScheduleRootXmlElt);
 
 			foreach (IContentItem item in Items)
 			{
-				XmlElement itemNode = xmlDoc.CreateElement("Item");
+				XmlElement itemNode = xmlDoc.CreateElement(Constants.ScheduleItemXmlElt);
 
-				XmlElement typeNode = xmlDoc.CreateElement("Class");
+				XmlElement typeNode = xmlDoc.CreateElement(Constants.ScheduleItemClassXmlElt);
 				typeNode.InnerText = item.GetType().AssemblyQualifiedName;
 				itemNode.AppendChild(typeNode);
 
-				XmlElement valueNode = xmlDoc.CreateElement("Value");
+				XmlElement valueNode = xmlDoc.CreateElement(Constants.ScheduleItemValueXmlElt);
 				item.SerialiseToSchedule(xmlDoc, valueNode);
 				itemNode.AppendChild(valueNode);
 

@@ -20,7 +20,7 @@ namespace NorbeRa
 
 		public static string DatabaseLocation
 		{
-			get { return m_dbLocation ?? Path.Combine(NorbeRaSystem.ApplicationDataFolder, "Songs"); }
+			get { return m_dbLocation ?? Path.Combine(NorbeRaSystem.ApplicationDataFolder, Constants.SongDbFolder); }
 			set { m_dbLocation = value; }
 		}
 
@@ -328,15 +328,15 @@ namespace NorbeRa
 
 		public static string GetDBFilename()
 		{
-			if(ConfigurationManager.AppSettings["SongDbFilename"] != null)
-			    return ConfigurationManager.AppSettings["SongDbFilename"].ToString();
+			if(ConfigurationManager.AppSettings[Constants.SongDbAppSetting] != null)
+			    return ConfigurationManager.AppSettings[Constants.SongDbAppSetting].ToString();
 
-			return Path.Combine(DatabaseLocation, "NorbeRa.sdb");
+			return Path.Combine(DatabaseLocation, Constants.SongDbFilename);
 		}
 
 		public static string GetLastKnownGoodDbFilename(string databasePath)
 		{
-			string databaseNameOnly = Path.GetFileNameWithoutExtension(databasePath) + "-LastKnownGood";
+			string databaseNameOnly = Path.GetFileNameWithoutExtension(databasePath) + Constants.SongDbFilenameLastKnownGoodDb;
 
 			return Path.Combine(Path.GetDirectoryName(databasePath), Path.ChangeExtension(databaseNameOnly, "sdb"));
 		}
@@ -606,7 +606,7 @@ namespace NorbeRa
 			get
 			{
 				// Store next to songs db
-				string soundTrackStorePath = Path.Combine(Path.GetDirectoryName(m_songDbPath), "SoundTracks");
+				string soundTrackStorePath = Path.Combine(Path.GetDirectoryName(m_songDbPath), Constants.SoundTrackFolderName);
 
 				if (!Directory.Exists(soundTrackStorePath))
 					Directory.CreateDirectory(soundTrackStorePath);

@@ -198,7 +198,7 @@ namespace NorbeRa
             {
                 fontSizeGuess = (maxAllowedFontSize + minAllowableFontSize) / 2f;
                 Font testFont = new Font(m_textOptions.FontName, fontSizeGuess, m_textOptions.FontStyle);
-                int measuredStringHeight = m_textMeasurer.MeasureText(testFont, "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz()!£$%^&*_-+=:@~;'#<>?,./", typeface).Height;
+                int measuredStringHeight = m_textMeasurer.MeasureText(testFont, TextRenderingConstants.TestString, typeface).Height;
 
                 // Stop if this interval is no longer valid
                 if (!(minAllowableFontSize >= MinAllowableFontSize) || !(maxAllowedFontSize <= MaxAllowableFontSize))

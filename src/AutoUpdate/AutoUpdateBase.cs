@@ -97,13 +97,13 @@ namespace NorbeRa.AutoUpdate
 
         public virtual void SerialiseToSchedule(System.Xml.XmlDocument document, System.Xml.XmlElement content)
         {
-            System.Xml.XmlAttribute name = document.CreateAttribute("name");
+            System.Xml.XmlAttribute name = document.CreateAttribute(Constants.AutoUpdateNameAttr);
             name.Value = Name;
 
-            System.Xml.XmlAttribute mode = document.CreateAttribute("mode");
+            System.Xml.XmlAttribute mode = document.CreateAttribute(Constants.AutoUpdateModeAttr);
             mode.Value = UpdateMode.ToString();
 
-            System.Xml.XmlAttribute interval = document.CreateAttribute("interval");
+            System.Xml.XmlAttribute interval = document.CreateAttribute(Constants.AutoUpdateIntervalAttr);
             interval.Value = UpdateInterval.ToString();
 
             content.Attributes.Append(name);

@@ -188,13 +188,13 @@ namespace NorbeRa.BibleSupport
 				// Load the default bibles.
 				string userBiblesPath = GetUserBiblePath();
 
-				if (!Directory.Exists("Bibles") && !Directory.Exists(userBiblesPath))
+				if (!Directory.Exists(Constants.BiblesPath) && !Directory.Exists(userBiblesPath))
 				{
 					Logger.Log(Level.Warn, "No Bibles found to load");
 					return;
 				}
 
-				this.LoadBiblesInDirectory(this.m_installedBibles, "Bibles");
+				this.LoadBiblesInDirectory(this.m_installedBibles, Constants.BiblesPath);
 				this.LoadBiblesInDirectory(this.m_installedBibles, userBiblesPath);
 				this.SortInstalledBibles();
 			}
@@ -208,8 +208,8 @@ namespace NorbeRa.BibleSupport
 		private static string GetUserBiblePath()
 		{
 			string userBiblesPath = Path.Combine(
-				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorbeRa"),
-				"Bibles");
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.NorbeRa),
+				Constants.BiblesPath);
 
 			return userBiblesPath;
 		}

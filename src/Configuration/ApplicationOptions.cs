@@ -168,8 +168,8 @@ namespace NorbeRa.Configuration {
             return
                 Path.Combine(
                     Path.Combine(
-                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorbeRa"),
-                    "NorbeRa.opt");
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.NorbeRa),
+                    Constants.OptionsFile);
         }
         #endregion
     }

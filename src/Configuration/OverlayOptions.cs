@@ -19,7 +19,7 @@ namespace NorbeRa.Configuration {
         public OverlayOptions() {
             AutoUpdateSpeed = 1;
             BackgroundColour = DefaultBackgroundColour;
-            Alignment = 0;
+            Alignment = TextAlignment.Top;
         }
         #endregion
 

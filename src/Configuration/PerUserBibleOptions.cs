@@ -94,7 +94,7 @@ namespace NorbeRa.Configuration {
         /// </summary>
         private void LoadBibleSelectionOptions() {
             string options =
-                    NorbeRaSystem.OpenUsersRegistryKey(false).GetValue("BibleSelectionOptions") as string;
+                    NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.BibleSelectionOptionsRegValue) as string;
 
             ReadOptionsFromString(options);
         }
@@ -108,7 +108,7 @@ namespace NorbeRa.Configuration {
             try {
                 var registry = NorbeRaSystem.OpenUsersRegistryKey(true);
                 string searchoptions = string.Format("{0}|{1}|{2}|{3}", PrimaryBibleName, SecondaryBibleName ?? string.Empty, Orientation, OneVersePerSlide);
-                registry.SetValue("BibleSelectionOptions", searchoptions);
+                registry.SetValue(Constants.BibleSelectionOptionsRegValue, searchoptions);
             } finally {
                 Logger.Log(Level.Debug, "EXIT: SaveBibleSelectionOptions");
             }
@@ -120,7 +120,7 @@ namespace NorbeRa.Configuration {
         /// <param name="options">The options.</param>
         private void ReadOptionsFromString(string options) {
             try {
-                string searchOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue("BibleSelectionOptions") as string;
+                string searchOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.BibleSelectionOptionsRegValue) as string;
 
                 if (!string.IsNullOrEmpty(searchOptions)) {
                     string[] parsedOptions = searchOptions.Split(new char[] {'|'});

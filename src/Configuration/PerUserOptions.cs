@@ -129,7 +129,7 @@ namespace NorbeRa.Configuration {
                         value += valuePart;
                     }
 
-                    registryKey.SetValue("SongColumnSelection", value);
+                    registryKey.SetValue(Constants.SongColumnSelection, value);
                 }
             } catch (Exception ex) {
                 Logger.Log(string.Format("Failed to save column selection. {0}", ex.Message));
@@ -151,7 +151,7 @@ namespace NorbeRa.Configuration {
                 registryKey = NorbeRaSystem.OpenUsersRegistryKey(false);
 
                 if (registryKey != null) {
-                    string columns = registryKey.GetValue("SongColumnSelection") as string;
+                    string columns = registryKey.GetValue(Constants.SongColumnSelection) as string;
                     if (columns != null) {
                         return columns.Split(new char[] {';'});
                     }
@@ -185,7 +185,7 @@ namespace NorbeRa.Configuration {
                         buffer.Append(width);
                     }
 
-                    registryKey.SetValue("SongColumnWidths", buffer.ToString());
+                    registryKey.SetValue(Constants.SongColumnWidths, buffer.ToString());
                 }
             } catch (Exception ex) {
                 Logger.Log(string.Format("Failed to save column widths. {0}", ex.Message));
@@ -206,7 +206,7 @@ namespace NorbeRa.Configuration {
             try {
                 registryKey = NorbeRaSystem.OpenUsersRegistryKey(false);
                 if (registryKey != null) {
-                    string columnWidths = registryKey.GetValue("SongColumnWidths") as string;
+                    string columnWidths = registryKey.GetValue(Constants.SongColumnWidths) as string;
                     if (!string.IsNullOrEmpty(columnWidths)) {
                         var widths = new List<int>();
                         foreach(var rawwidth in columnWidths.Split(new[] { ';' })) {
@@ -243,7 +243,7 @@ namespace NorbeRa.Configuration {
             try {
                 RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(true);
                 string searchoptions = string.Format("{0}|{1}", searchMode, propertiesOptionIndex);
-                registry.SetValue("SongSearchOptions", searchoptions);
+                registry.SetValue(Constants.SongSearchOptionsRegValue, searchoptions);
             } catch (Exception ex) {
                 Logger.Log(Level.Error, "Unable to save user's search options. {0}", ex.Message);
             } finally {
@@ -263,7 +263,7 @@ namespace NorbeRa.Configuration {
             Logger.Log(Level.Debug, "ENTER: LoadUserSearchOptions");
 
             try {
-                string searchOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue("SongSearchOptions") as string;
+                string searchOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.SongSearchOptionsRegValue) as string;
 
                 if (!string.IsNullOrEmpty(searchOptions)) {
                     string[] parsedOptions = searchOptions.Split(new char[] {'|'});
@@ -299,7 +299,7 @@ namespace NorbeRa.Configuration {
                 Logger.Log(Level.Debug, "ENTER: get_HideDisplayWarningFlag");
 
                 try {
-                    return (int)NorbeRaSystem.OpenUsersRegistryKey(false).GetValue("HideDisplayWarning", 0) == 1;
+                    return (int)NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.HideDisplayWarningFlagRegValue, 0) == 1;
                 } catch (Exception ex) {
                     Logger.Log(Level.Error, "Unable to read user's live dispay options. {0}", ex.Message);
                 } finally {
@@ -312,7 +312,7 @@ namespace NorbeRa.Configuration {
                 Logger.Log(Level.Debug, "ENTER: set_HideDisplayWarningFlag");
 
                 try {
-                    NorbeRaSystem.OpenUsersRegistryKey(true).SetValue("HideDisplayWarning", value ? 1 : 0, RegistryValueKind.DWord);
+                    NorbeRaSystem.OpenUsersRegistryKey(true).SetValue(Constants.HideDisplayWarningFlagRegValue, value ? 1 : 0, RegistryValueKind.DWord);
                 } catch (Exception ex) {
                     Logger.Log(Level.Error, "Unable to read user's live dispay options. {0}", ex.Message);
                 } finally {

@@ -13,7 +13,7 @@ namespace NorbeRa.Configuration {
             this.ShowSongKeyInformation = false;
             this.SongKeySize = 10;
             this.SongKeyColour = Color.White;
-            this.SongKeyAlignment = 0;
+            this.SongKeyAlignment = TextAlignment.Top;
             this.ShowCopyright = true;
         }
 

@@ -91,7 +91,7 @@ namespace NorbeRa.Multimedia
         {
             return Path.Combine(
                 NorbeRaSystem.ApplicationDataFolder,
-                String.Format("Known{0}Items.lst", type));
+                String.Format(Constants.MultimediaListFileTemplate, type));
         }
     }
 }

@@ -88,16 +88,16 @@ namespace NorbeRa.Multimedia
 
                 // Find the install location
                 string installPath = GetPowerPointInstallPath(
-                    @"SOFTWARE\Microsoft\Office\16.0\PowerPoint\InstallRoot",
-                    @"SOFTWARE\WoW6432Node\Microsoft\Office\16.0\PowerPoint\InstallRoot",
-                    @"SOFTWARE\Microsoft\Office\15.0\Common\InstallRoot",
-                    @"SOFTWARE\WoW6432Node\Microsoft\Office\15.0\Common\InstallRoot",
-                    @"SOFTWARE\Microsoft\Office\14.0\Common\InstallRoot",
-                    @"SOFTWARE\WoW6432Node\Microsoft\Office\14.0\Common\InstallRoot",
-                    @"SOFTWARE\Microsoft\Office\12.0\Common\InstallRoot",
-                    @"SOFTWARE\WoW6432Node\Microsoft\Office\12.0\Common\InstallRoot",
-                    @"SOFTWARE\Microsoft\Office\11.0\Common\InstallRoot",
-                    @"SOFTWARE\WoW6432Node\Microsoft\Office\11.0\Common\InstallRoot");
+                    Constants.Office16InstallRootKey,
+                    Constants.Office16Wow64InstallRootKey,
+                    Constants.Office15InstallRootKey,
+                    Constants.Office15Wow64InstallRootKey,
+                    Constants.Office14InstallRootKey,
+                    Constants.Office14Wow64InstallRootKey,
+                    Constants.Office12InstallRootKey,
+                    Constants.Office12Wow64InstallRootKey,
+                    Constants.Office11InstallRootKey,
+                    Constants.Office11WoW641InstallRootKey);
 
                 // Make sure it's installed
                 if (string.IsNullOrEmpty(installPath) || !Directory.Exists(installPath))
@@ -269,9 +269,9 @@ namespace NorbeRa.Multimedia
         #region Serialisation
         public void SerialiseToSchedule(XmlDocument document, XmlElement content)
         {
-            XmlElement item = document.CreateElement("powerpoint");
+            XmlElement item = document.CreateElement(Constants.PowerPointEltName);
 
-            XmlElement path = document.CreateElement("path");
+            XmlElement path = document.CreateElement(Constants.PowerPointPathEltName);
             path.InnerText = m_fullPath;
             item.AppendChild(path);
 
@@ -280,7 +280,7 @@ namespace NorbeRa.Multimedia
 
         public static IContentItem DeserialiseFromSchedule(XmlElement content)
         {
-            XmlElement pptElement = content.SelectSingleNode("powerpoint") as XmlElement;
+            XmlElement pptElement = content.SelectSingleNode(Constants.PowerPointEltName) as XmlElement;
 
             if (pptElement == null)
             {
@@ -288,7 +288,7 @@ namespace NorbeRa.Multimedia
                 return null;
             }
 
-            XmlNode path = pptElement.SelectSingleNode("path");
+            XmlNode path = pptElement.SelectSingleNode(Constants.PowerPointPathEltName);
 
             if (path == null)
             {
@@ -623,12 +623,12 @@ namespace NorbeRa.Multimedia
         private string GetPowerPointViewerPath()
         {
             string installPath = PowerPointShowManager.GetPowerPointInstallPath(
-                @"SOFTWARE\Microsoft\Office\14.0\Common\InstallRoot", 
-                @"SOFTWARE\WoW6432Node\Microsoft\Office\14.0\Common\InstallRoot",
-                @"SOFTWARE\Microsoft\Office\12.0\Common\InstallRoot",
-                @"SOFTWARE\WoW6432Node\Microsoft\Office\12.0\Common\InstallRoot",
-                @"SOFTWARE\Microsoft\Office\11.0\Common\InstallRoot", 
-                @"SOFTWARE\WoW6432Node\Microsoft\Office\11.0\Common\InstallRoot");
+                Constants.Office14InstallRootKey, 
+                Constants.Office14Wow64InstallRootKey,
+                Constants.Office12InstallRootKey,
+                Constants.Office12Wow64InstallRootKey,
+                Constants.Office11InstallRootKey, 
+                Constants.Office11WoW641InstallRootKey);
             if (string.IsNullOrEmpty(installPath) || !Directory.Exists(installPath))
                 return null;
             return Path.Combine(installPath, "PPTVIEW.EXE");

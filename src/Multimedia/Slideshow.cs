@@ -58,11 +58,11 @@ namespace NorbeRa.Multimedia
         #region Serialisation
         public override void SerialiseToSchedule(XmlDocument document, XmlElement content)
         {
-            XmlElement slideshow = document.CreateElement("slideshow");
+            XmlElement slideshow = document.CreateElement(Constants.SlideshowEltName);
             base.SerialiseToSchedule(document, slideshow);
             foreach (string path in Paths)
             {
-                XmlElement xpath = document.CreateElement("path");
+                XmlElement xpath = document.CreateElement(Constants.SlideshowPathEltName);
                 xpath.InnerText = path;
                 slideshow.AppendChild(xpath);
             }
@@ -71,28 +71,28 @@ namespace NorbeRa.Multimedia
 
         public static IContentItem DeserialiseFromSchedule(XmlElement content)
         {
-            XmlElement slideshowNode = content.SelectSingleNode("slideshow") as XmlElement;
+            XmlElement slideshowNode = content.SelectSingleNode(Constants.SlideshowEltName) as XmlElement;
 
             if (slideshowNode == null) return null;
 
             List<string> paths = new List<string>();
 
-            foreach (XmlElement pathNode in slideshowNode.SelectNodes("path"))
+            foreach (XmlElement pathNode in slideshowNode.SelectNodes(Constants.SlideshowPathEltName))
             {
                 paths.Add(pathNode.InnerText);
             }
 
             Slideshow s = new Slideshow(paths.ToArray());
 
-            XmlAttribute slideshowName = slideshowNode.Attributes["name"];
+            XmlAttribute slideshowName = slideshowNode.Attributes[Constants.AutoUpdateNameAttr];
             if (slideshowName != null)
                 s.Name = slideshowName.Value;
 
-            XmlAttribute slideshowMode = slideshowNode.Attributes["mode"];
+            XmlAttribute slideshowMode = slideshowNode.Attributes[Constants.AutoUpdateModeAttr];
             if (slideshowMode != null)
                 s.UpdateMode = (AutoUpdateMode)Enum.Parse(typeof(AutoUpdateMode), slideshowMode.Value);
 
-            XmlAttribute slideshowInterval = slideshowNode.Attributes["interval"];
+            XmlAttribute slideshowInterval = slideshowNode.Attributes[Constants.AutoUpdateIntervalAttr];
             int interval;
             if ((slideshowInterval != null) && (int.TryParse(slideshowInterval.Value, out interval)))
                 s.UpdateInterval = interval;

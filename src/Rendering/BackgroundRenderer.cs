@@ -19,9 +19,9 @@ namespace NorbeRa.Rendering
 		public static void RenderBackground(Graphics graphics, IContentItem content, IBackground background, IDictionary<string, object> stateInfo)
 		{
 			Image backgroundImage = null;
-			if (stateInfo != null && stateInfo.ContainsKey("CachedBackground"))
+			if (stateInfo != null && stateInfo.ContainsKey(Constants.CachedBackgroundKey))
 			{
-				backgroundImage = stateInfo["CachedBackground"] as Image;
+				backgroundImage = stateInfo[Constants.CachedBackgroundKey] as Image;
 			}
 			else
 			{
@@ -68,7 +68,7 @@ namespace NorbeRa.Rendering
 
 			if (stateInfo != null)
 			{
-				stateInfo["CachedBackground"] = backgroundImage;
+				stateInfo[Constants.CachedBackgroundKey] = backgroundImage;
 			}
 			graphics.DrawImageUnscaled(backgroundImage, 0, 0);
 			if (stateInfo == null)

@@ -155,7 +155,7 @@ namespace NorbeRa.TextContent
 				Guid uniqueFileNameGuid = Guid.NewGuid();
 
 				XmlSerializer xs = new XmlSerializer(typeof(Song));
-				string fileName = Path.Combine(path, Path.ChangeExtension(uniqueFileNameGuid.ToString(), ".sws"));
+				string fileName = Path.Combine(path, Path.ChangeExtension(uniqueFileNameGuid.ToString(), Constants.SerialisedSongExtn));
 				using (FileStream fs = new FileStream(fileName, FileMode.CreateNew))
 				{
 					xs.Serialize(fs, this);
@@ -831,7 +831,7 @@ namespace NorbeRa.TextContent
 			{
 				float placementY = graphics.VisibleClipBounds.Top;
 				float height = (songsOptions.SongKeySize / 100.0f) * graphics.VisibleClipBounds.Height;
-				if (songsOptions.SongKeyAlignment == 1)
+				if (songsOptions.SongKeyAlignment == TextAlignment.Bottom)
 				{
 					placementY = graphics.VisibleClipBounds.Bottom - height;
 				}
