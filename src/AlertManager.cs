@@ -56,8 +56,8 @@ namespace NorbeRa
         }
         private static string GetAlertsFilename()
         {
-            string swDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.NorbeRa);
-            return Path.Combine(swDataDir, Constants.AlertsFile);
+            string dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.NorbeRa);
+            return Path.Combine(dataDir, Constants.AlertsFile);
         }
     }
 }

@@ -168,10 +168,10 @@ namespace NorbeRa
         {
             try
             {
-                RegistryKey swKey = Registry.CurrentUser.OpenSubKey(Constants.AppRegKey, allowWrite);
-                if (swKey == null)
-                    swKey = Registry.CurrentUser.CreateSubKey(Constants.AppRegKey);
-                return swKey;
+                RegistryKey userKey = Registry.CurrentUser.OpenSubKey(Constants.AppRegKey, allowWrite);
+                if (userKey == null)
+                    userKey = Registry.CurrentUser.CreateSubKey(Constants.AppRegKey);
+                return userKey;
             }
             catch (Exception ex) 
             {

@@ -99,14 +99,14 @@ namespace NorbeRa
                 // First, try the installation path recorded in the registry
                 try
                 {
-                    RegistryKey swSubKey = Registry.LocalMachine.OpenSubKey(Constants.AppRegKey);
-                    if (swSubKey == null)
+                    RegistryKey appSubKey = Registry.LocalMachine.OpenSubKey(Constants.AppRegKey);
+                    if (appSubKey == null)
                     {
                         Logger.Log(Level.Error, "Unable to get installation path from the registry.");
                     }
                     else
                     {
-                        installPath = swSubKey.GetValue(Constants.AppInstallPathKey) as string;
+                        installPath = appSubKey.GetValue(Constants.AppInstallPathKey) as string;
                     }
                 }
                 catch (Exception ex)

@@ -335,8 +335,8 @@ namespace NorbeRa
             float pointSize = font.Size;
             int emHeight = font.FontFamily.GetEmHeight(font.Style);
             float designAscent = font.FontFamily.GetCellAscent(font.Style);
-            float descenderOffset = designAscent * (pointSize / emHeight);
-            return descenderOffset;
+            float ascenderOffset = designAscent * (pointSize / emHeight);
+            return ascenderOffset;
         }
 
         private float DetermineOptimalFontSize()

@@ -27,10 +27,10 @@ namespace NorbeRa
 
         public void RenderText(string text)
         {
-            float intialFontSize = DetermineOptimalFontSize();
+            float initialFontSize = DetermineOptimalFontSize();
             SizeF totalSize;
             Font drawFont;
-            FitTextToAvailableSpace(text, ref intialFontSize, out totalSize, out drawFont);
+            FitTextToAvailableSpace(text, ref initialFontSize, out totalSize, out drawFont);
             PointF topLeft = CalculateTextTopLeft(ref totalSize);
             DrawText(text, drawFont, ref totalSize, ref topLeft);
         }

@@ -243,15 +243,15 @@ namespace NorbeRa.BibleSupport
             using (Ionic.Zip.ZipFile zipFile = new Ionic.Zip.ZipFile(path))
             {
                 // Assumption: extract & load in the FIRST XML file entry
-                var x = zipFile.SelectEntries("*.xml");
-                var e = x.GetEnumerator();
-                if (!e.MoveNext() || e.Current == null)
+                var xmlEntries = zipFile.SelectEntries("*.xml");
+                var entry = xmlEntries.GetEnumerator();
+                if (!entry.MoveNext() || entry.Current == null)
                 {
                     throw new InvalidBibleFileException("'{0}' does not contain a valid Bible", Path.GetFileName(path));
                 }
 
                 // Can extract the file direct to the memory stream
-                e.Current.Extract(xmlStream);
+                entry.Current.Extract(xmlStream);
             }
 
             return xmlStream;

@@ -285,7 +285,7 @@ namespace NorbeRa.BibleSupport
 
 			bool isEarlierVersion;
 			string currentFilename;
-			string userBiblesPath = string.Empty;
+			string installedBiblePath = string.Empty;
 
 			if (download == null)
 			{
@@ -295,7 +295,7 @@ namespace NorbeRa.BibleSupport
 					return false;
 				}
 
-				userBiblesPath = Path.Combine(GetUserBiblePath(), Path.GetFileName(biblePath));
+				installedBiblePath = Path.Combine(GetUserBiblePath(), Path.GetFileName(biblePath));
 			}
 			else
 			{
@@ -309,11 +309,11 @@ namespace NorbeRa.BibleSupport
 				if (Path.GetExtension(biblePath).Contains("tmp"))
 				{
 					// The download was saved under a temporary name, so the Bible is stored under the download's filename.
-					userBiblesPath = Path.Combine(GetUserBiblePath(), Path.GetFileName(download.Filename));
+					installedBiblePath = Path.Combine(GetUserBiblePath(), Path.GetFileName(download.Filename));
 				}
 				else
 				{
-					userBiblesPath = Path.Combine(GetUserBiblePath(), Path.GetFileName(biblePath));
+					installedBiblePath = Path.Combine(GetUserBiblePath(), Path.GetFileName(biblePath));
 				}
 			}
 
@@ -322,11 +322,11 @@ namespace NorbeRa.BibleSupport
 				Directory.CreateDirectory(GetUserBiblePath());
 			}
 
-			File.Copy(biblePath, userBiblesPath, true);
+			File.Copy(biblePath, installedBiblePath, true);
 
 			try
 			{
-				var newBible = new Bible(userBiblesPath, this);
+				var newBible = new Bible(installedBiblePath, this);
 
 				if (isEarlierVersion)
 				{
@@ -352,9 +352,9 @@ namespace NorbeRa.BibleSupport
 			}
 			catch (InvalidBibleFileException)
 			{
-				if (File.Exists(userBiblesPath))
+				if (File.Exists(installedBiblePath))
 				{
-					File.Delete(userBiblesPath);
+					File.Delete(installedBiblePath);
 				}
 
 				throw;

@@ -50,10 +50,10 @@ namespace NorbeRa.Configuration {
 
                 Trace.TraceInformation("Saving options to: {0}", filename);
 
-                var serializerHelp = new XmlSerializer(typeof(ApplicationOptions));
+                var serializer = new XmlSerializer(typeof(ApplicationOptions));
 
                 using (var stream = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite)) {
-                    serializerHelp.Serialize(stream, this);
+                    serializer.Serialize(stream, this);
                 }
             } catch (Exception ex) {
                 Trace.TraceError("Failed to write options: {0}", ex.Message);
@@ -76,10 +76,10 @@ namespace NorbeRa.Configuration {
                     string filename = GetOptionsFilename();
                     Trace.TraceInformation("Loading options from: {0}", filename);
 
-                    var serializerHelp = new XmlSerializer(typeof(ApplicationOptions));
+                    var serializer = new XmlSerializer(typeof(ApplicationOptions));
 
                     using (var stream = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite)) {
-                        result = serializerHelp.Deserialize(stream) as ApplicationOptions;
+                        result = serializer.Deserialize(stream) as ApplicationOptions;
                     }
                 }
             } catch (Exception ex) {

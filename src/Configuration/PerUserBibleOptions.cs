@@ -107,8 +107,8 @@ namespace NorbeRa.Configuration {
 
             try {
                 var registry = NorbeRaSystem.OpenUsersRegistryKey(true);
-                string searchoptions = string.Format("{0}|{1}|{2}|{3}", PrimaryBibleName, SecondaryBibleName ?? string.Empty, Orientation, OneVersePerSlide);
-                registry.SetValue(Constants.BibleSelectionOptionsRegValue, searchoptions);
+                string selectionOptions = string.Format("{0}|{1}|{2}|{3}", PrimaryBibleName, SecondaryBibleName ?? string.Empty, Orientation, OneVersePerSlide);
+                registry.SetValue(Constants.BibleSelectionOptionsRegValue, selectionOptions);
             } finally {
                 Logger.Log(Level.Debug, "EXIT: SaveBibleSelectionOptions");
             }
@@ -120,10 +120,10 @@ namespace NorbeRa.Configuration {
         /// <param name="options">The options.</param>
         private void ReadOptionsFromString(string options) {
             try {
-                string searchOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.BibleSelectionOptionsRegValue) as string;
+                string selectionOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.BibleSelectionOptionsRegValue) as string;
 
-                if (!string.IsNullOrEmpty(searchOptions)) {
-                    string[] parsedOptions = searchOptions.Split(new char[] {'|'});
+                if (!string.IsNullOrEmpty(selectionOptions)) {
+                    string[] parsedOptions = selectionOptions.Split(new char[] {'|'});
 
                     //Get the primary bible
                     if (parsedOptions.Length >= 1) {

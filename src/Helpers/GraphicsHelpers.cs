@@ -179,27 +179,27 @@ namespace NorbeRa.Helpers {
         public static void DrawImageInCorrectAspectRatio(this Graphics graphics, Image image, bool fill) {
             double aspectRatio = (double) image.Width / image.Height;
 
-            int height = (int) (graphics.VisibleClipBounds.Height * aspectRatio);
-            int width = (int) graphics.VisibleClipBounds.Height;
+            int width = (int) (graphics.VisibleClipBounds.Height * aspectRatio);
+            int height = (int) graphics.VisibleClipBounds.Height;
 
             if (fill) {
-                if (height < graphics.VisibleClipBounds.Width || width < graphics.VisibleClipBounds.Height) {
-                    if (height < graphics.VisibleClipBounds.Width) {
-                        height = (int) graphics.VisibleClipBounds.Width;
-                        width = (int) (height / aspectRatio);
-                    }
-                    else if (width < graphics.VisibleClipBounds.Height) {
-                        width = (int) graphics.VisibleClipBounds.Height;
+                if (width < graphics.VisibleClipBounds.Width || height < graphics.VisibleClipBounds.Height) {
+                    if (width < graphics.VisibleClipBounds.Width) {
+                        width = (int) graphics.VisibleClipBounds.Width;
                         height = (int) (width / aspectRatio);
+                    }
+                    else if (height < graphics.VisibleClipBounds.Height) {
+                        height = (int) graphics.VisibleClipBounds.Height;
+                        width = (int) (height / aspectRatio);
                     }
                 }
             }
 
-            int x = (int) (graphics.VisibleClipBounds.Width / 2f - height / 2);
-            int y = (int) (graphics.VisibleClipBounds.Height / 2f - width / 2);
+            int x = (int) (graphics.VisibleClipBounds.Width / 2f - width / 2);
+            int y = (int) (graphics.VisibleClipBounds.Height / 2f - height / 2);
 
-            Rectangle heightAndWidth = new Rectangle(x, y, height, width);
-            graphics.DrawImage(image, heightAndWidth);
+            Rectangle destination = new Rectangle(x, y, width, height);
+            graphics.DrawImage(image, destination);
         }
 
         public static SizeF MeasureString(this Graphics graphics, string text, Font font, RectangleF bounds, Configuration.TextOptions options, StringFormat format) {

@@ -62,9 +62,9 @@ namespace NorbeRa.Multimedia
             base.SerialiseToSchedule(document, slideshow);
             foreach (string path in Paths)
             {
-                XmlElement xpath = document.CreateElement(Constants.SlideshowPathEltName);
-                xpath.InnerText = path;
-                slideshow.AppendChild(xpath);
+                XmlElement pathElement = document.CreateElement(Constants.SlideshowPathEltName);
+                pathElement.InnerText = path;
+                slideshow.AppendChild(pathElement);
             }
             content.AppendChild(slideshow);
         }
@@ -82,22 +82,22 @@ namespace NorbeRa.Multimedia
                 paths.Add(pathNode.InnerText);
             }
 
-            Slideshow s = new Slideshow(paths.ToArray());
+            Slideshow slideshow = new Slideshow(paths.ToArray());
 
             XmlAttribute slideshowName = slideshowNode.Attributes[Constants.AutoUpdateNameAttr];
             if (slideshowName != null)
-                s.Name = slideshowName.Value;
+                slideshow.Name = slideshowName.Value;
 
             XmlAttribute slideshowMode = slideshowNode.Attributes[Constants.AutoUpdateModeAttr];
             if (slideshowMode != null)
-                s.UpdateMode = (AutoUpdateMode)Enum.Parse(typeof(AutoUpdateMode), slideshowMode.Value);
+                slideshow.UpdateMode = (AutoUpdateMode)Enum.Parse(typeof(AutoUpdateMode), slideshowMode.Value);
 
             XmlAttribute slideshowInterval = slideshowNode.Attributes[Constants.AutoUpdateIntervalAttr];
             int interval;
             if ((slideshowInterval != null) && (int.TryParse(slideshowInterval.Value, out interval)))
-                s.UpdateInterval = interval;
+                slideshow.UpdateInterval = interval;
 
-            return s;
+            return slideshow;
         }
         #endregion
 

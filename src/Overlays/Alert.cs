@@ -79,23 +79,23 @@ namespace NorbeRa.Overlays
 
         public override void DrawToImage(Graphics graphics, ApplicationOptions options, IDictionary<string, object> state)
         {
-            int droughtWidth = (int)graphics.VisibleClipBounds.Width;
-            int droughtHeight = (int)graphics.VisibleClipBounds.Height;
+            int drawWidth = (int)graphics.VisibleClipBounds.Width;
+            int drawHeight = (int)graphics.VisibleClipBounds.Height;
 
             int top = 0;
             if (NorbeRaSystem.Options.OverlayOptions.Alignment == TextAlignment.Bottom)
             {
-                top = droughtHeight - droughtHeight / 10;
+                top = drawHeight - drawHeight / 10;
             }
 
-            int height = droughtHeight / 10;
-            int left = droughtWidth / 10;
-            int width = droughtWidth - left - 8;
+            int height = drawHeight / 10;
+            int left = drawWidth / 10;
+            int width = drawWidth - left - 8;
 
             Rectangle fullRect = new Rectangle(
                 0,
                 top,
-                droughtWidth,
+                drawWidth,
                 height);
 
             RectangleF textRect = new RectangleF(
@@ -116,16 +116,16 @@ namespace NorbeRa.Overlays
                 int fullWidth;
                 Font font = DetermineFontSize(ref textRect, message, graphics, out fullWidth);
 
-                Size sized = new Size(fullWidth, (int)textRect.Height);
-                if (this.m_cachedBitmaps.ContainsKey(sized))
+                Size bitmapSize = new Size(fullWidth, (int)textRect.Height);
+                if (this.m_cachedBitmaps.ContainsKey(bitmapSize))
                 {
                     // We've created a bitmap of the EXACT requried size - reuse it!
-                    textDrawingSurface = this.m_cachedBitmaps[sized];
+                    textDrawingSurface = this.m_cachedBitmaps[bitmapSize];
                 }
                 else
                 {
-                    textDrawingSurface = new Bitmap(sized.Width, sized.Height);
-                    this.m_cachedBitmaps[sized] = textDrawingSurface;
+                    textDrawingSurface = new Bitmap(bitmapSize.Width, bitmapSize.Height);
+                    this.m_cachedBitmaps[bitmapSize] = textDrawingSurface;
 
                     // Render to bitmap.
                     StringFormat format = StringFormat.GenericTypographic;
@@ -230,25 +230,25 @@ namespace NorbeRa.Overlays
             out int fullWidth)
         {
             Font font = null;
-            float sz = 1.0f;
+            float fontSize = 1.0f;
 
             fullWidth = 0;
 
             do
             {
-                Font tmpFont = new Font(
+                Font testFont = new Font(
                     NorbeRaSystem.Options.OverlayOptions.FontName,
-                    sz,
+                    fontSize,
                     NorbeRaSystem.Options.OverlayOptions.FontStyle);
 
-                SizeF fullSize = g.MeasureString(fullMessage, tmpFont, Int32.MaxValue, StringFormat.GenericDefault);
+                SizeF fullSize = g.MeasureString(fullMessage, testFont, Int32.MaxValue, StringFormat.GenericDefault);
 
                 if (fullSize.Height >= textRect.Height)
                 {
                     // Too tall - "finish" on prev. value.
                     font = new Font(
                         NorbeRaSystem.Options.OverlayOptions.FontName,
-                        sz - 0.5F,
+                        fontSize - 0.5F,
                         NorbeRaSystem.Options.OverlayOptions.FontStyle);
                 }
                 else
@@ -257,7 +257,7 @@ namespace NorbeRa.Overlays
                     fullWidth = (int)fullSize.Width;
 
                     // Increment.
-                    sz += 0.5F;
+                    fontSize += 0.5F;
                 }
             } while (font == null);
 

@@ -352,33 +352,33 @@ namespace NorbeRa.TextContent
 				return;
 			}
 
-			TextOptions options2 = null;
-			SongsOptions options3 = NorbeRaSystem.Options.SongsOptions2;
+			TextOptions textOptions = null;
+			SongsOptions songsOptions = NorbeRaSystem.Options.SongsOptions2;
 			if (options != null)
 			{
-				options2 = options.SongsOptions.TextOptions.Clone();
-				options3 = options.SongsOptions2.Clone();
+				textOptions = options.SongsOptions.TextOptions.Clone();
+				songsOptions = options.SongsOptions2.Clone();
 			}
 			else if (this.Options != null)
 			{
-				options2 = this.Options.Clone();
+				textOptions = this.Options.Clone();
 			}
 			else
 			{
-				options2 = NorbeRaSystem.Options.SongsOptions.TextOptions.Clone();
+				textOptions = NorbeRaSystem.Options.SongsOptions.TextOptions.Clone();
 			}
 
 			if (options == null) options = NorbeRaSystem.Options.Clone();
 
 			RectangleF bounds = CalculateBounds(graphics);
-			TextToBitmap2 rtb = new TextToBitmap2(graphics, options2, bounds, false);
+			TextToBitmap2 renderer = new TextToBitmap2(graphics, textOptions, bounds, false);
 			if (m_lyricParts.Count <= this.SelectedItem)
 				return;
-			rtb.RenderText(m_lyricParts[this.SelectedItem]);
+			renderer.RenderText(m_lyricParts[this.SelectedItem]);
 
-			this.DrawAuthorsAndCopyright(graphics, options, options2);
+			this.DrawAuthorsAndCopyright(graphics, options, textOptions);
 
-			this.DrawSongKey(graphics, options2, options3);
+			this.DrawSongKey(graphics, textOptions, songsOptions);
 		}
 
 		/// <summary>
@@ -722,8 +722,8 @@ namespace NorbeRa.TextContent
 				try
 				{
 					RtfReader rtfreader = new RtfReader(this.Lyrics);
-					RtfDestination r = (RtfDestination)rtfreader.ReadGraph();
-					lyrics = r.PlainText;
+					RtfDestination document = rtfreader.ReadGraph();
+					lyrics = document.PlainText;
 				}
 				catch (Exception ex)
 				{
@@ -810,19 +810,19 @@ namespace NorbeRa.TextContent
 			if (!options.SongsOptions2.ShowCopyright)
 				return;
 			
-			string lyrics = this.Authors + "\r\n" + this.Copyright;
+			string credits = this.Authors + "\r\n" + this.Copyright;
 			if(!string.IsNullOrEmpty(this.Copyright) && !string.IsNullOrEmpty(options.GeneralOptions.CclLicenseNumber))
 			{
-				lyrics += " (" + options.GeneralOptions.CclLicenseNumber + ")";
+				credits += " (" + options.GeneralOptions.CclLicenseNumber + ")";
 			}
 
 			textOptions.FontHeight = 25;
 			textOptions.FontStyle = FontStyle.Regular;
 			textOptions.VerticalAlignment = StringAlignment.Center;
-			TextToBitmap2 rtb = new TextToBitmap2(graphics, textOptions,
+			TextToBitmap2 renderer = new TextToBitmap2(graphics, textOptions,
 				new RectangleF(graphics.VisibleClipBounds.Left, graphics.VisibleClipBounds.Top + graphics.VisibleClipBounds.Height * 0.9f,
 					graphics.VisibleClipBounds.Width, graphics.VisibleClipBounds.Height * 0.1f), false);
-			rtb.RenderText(lyrics);
+			renderer.RenderText(credits);
 		}
         
 		private void DrawSongKey(Graphics graphics, TextOptions textOptions, SongsOptions songsOptions)
@@ -840,10 +840,10 @@ namespace NorbeRa.TextContent
 				textOptions.HorizontalAlignment = StringAlignment.Far;
 				textOptions.FontColour = songsOptions.SongKeyColour;
 				textOptions.FontStyle = FontStyle.Regular;
-				TextToBitmap2 rtb = new TextToBitmap2(graphics, textOptions,
+				TextToBitmap2 renderer = new TextToBitmap2(graphics, textOptions,
 					new RectangleF(graphics.VisibleClipBounds.Left, placementY,
 						graphics.VisibleClipBounds.Width * 0.98f, height), false);
-				rtb.RenderText(Key);
+				renderer.RenderText(Key);
 			}
 		}
 		#endregion
