@@ -253,7 +253,7 @@ namespace NorbeRa
                 {
                     RtfColourTable colourTable = rtfDocument.FindDestination("colortbl") as RtfColourTable;
                     RtfColourDefinition rtfColour = colourTable.GetColour(colourIndex);
-                    ourColour = Color.FromArgb((int)rtfColour.Red, (int)rtfColour.Green, (int)rtfColour.Blue);
+                    ourColour = Color.FromArgb(rtfColour.Red, rtfColour.Green, rtfColour.Blue);
                 }
             }
 

@@ -62,8 +62,8 @@ namespace NorbeRa
 
         private void FitTextToAvailableSpace(string text, ref float fontSize, out SizeF fullSize, out Font drawFont)
         {
-            int boundsWidth = (int)((float)m_bounds.Width * 0.9f);
-            float boundsHeight = (float)m_bounds.Height * 0.9f;
+            int boundsWidth = (int)(m_bounds.Width * 0.9f);
+            float boundsHeight = m_bounds.Height * 0.9f;
             do
             {
                 drawFont = new Font(m_textOptions.FontName, fontSize, m_textOptions.FontStyle);
@@ -84,7 +84,7 @@ namespace NorbeRa
             switch (m_textOptions.HorizontalAlignment)
             {
                 case StringAlignment.Center:
-                    x = (float)(m_bounds.Width - textSize.Width) / 2;
+                    x = (m_bounds.Width - textSize.Width) / 2;
                     break;
                 case StringAlignment.Far:
                     x = m_bounds.Width - textSize.Width;
@@ -94,7 +94,7 @@ namespace NorbeRa
             switch (m_textOptions.VerticalAlignment)
             {
                 case StringAlignment.Center:
-                    y = (float)(m_bounds.Height - textSize.Height) / 2;
+                    y = (m_bounds.Height - textSize.Height) / 2;
                     break;
                 case StringAlignment.Far:
                     y = m_bounds.Height - textSize.Height;

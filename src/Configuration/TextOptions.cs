@@ -113,7 +113,7 @@ namespace NorbeRa.Configuration
 		/// <returns>A new <see cref="Object"/> object.</returns>
 		object ICloneable.Clone()
 		{
-			return (object)Clone();
+			return Clone();
 		}
 
 		#endregion

@@ -50,9 +50,9 @@ namespace NorbeRa.Helpers {
                 // to the left of the image.
                 for (int x = -radius; x <= radius; x++) {
                     pixel = ((int*)srcData.Scan0) + (y * stride + Math.Min(lastX, Math.Max(x, 0)));
-                    sumR += (*pixel & 16711680) >> 16;
-                    sumG += (*pixel & 65280) >> 8;
-                    sumB += *pixel & 255;
+                    sumR += (*pixel & 0xFF0000) >> 16;
+                    sumG += (*pixel & 0xFF00) >> 8;
+                    sumB += *pixel & 0xFF;
                 }
 
                 // For each pixel along the x axis convolve the pixels in the row.
@@ -69,9 +69,9 @@ namespace NorbeRa.Helpers {
                     int p1 = *(((int*)srcData.Scan0) + (y * stride) + indicesX[x]);
                     int p2 = *(((int*)srcData.Scan0) + (y * stride) + indicesY[x]);
 
-                    sumR += ((p1 & 16711680) - (p2 & 16711680)) >> 16;
-                    sumG += ((p1 & 65280) - (p2 & 65280)) >> 8;
-                    sumB += (p1 & 255) - (p2 & 255);
+                    sumR += ((p1 & 0xFF0000) - (p2 & 0xFF0000)) >> 16;
+                    sumG += ((p1 & 0xFF00) - (p2 & 0xFF00)) >> 8;
+                    sumB += (p1 & 0xFF) - (p2 & 0xFF);
                     n++;
                 }
             }
@@ -97,7 +97,7 @@ namespace NorbeRa.Helpers {
                 int n2 = x;
                 for (int y = 0; y < height; y++) {
                     pixel = ((int*)srcData.Scan0) + n2;
-                    *pixel = (int)((uint)(-16777216 | (lookup[sumR] << 16) | (lookup[sumG] << 8) | lookup[sumB]));
+                    *pixel = unchecked((int)0xFF000000) | (lookup[sumR] << 16) | (lookup[sumG] << 8) | lookup[sumB];
 
                     if (x == 0) {
                         indicesX[y] = Math.Min(y + radius + 1, lastY) * width;

@@ -24,7 +24,6 @@ namespace NorbeRa.Multimedia
 
             if (this.Paths.Length >= 1)
             {
-                this.Name = paths[0];
                 this.Name = Path.GetFileName(Path.GetDirectoryName(paths[0]));
             }
             else

@@ -102,7 +102,7 @@ namespace NorbeRa.Overlays
                 left,
                 top + 4,
                 width,
-                (float)height * 0.9f);
+                height * 0.9f);
 
             if (this.SelectedItem >= 0 &&
                 this.m_messages != null &&

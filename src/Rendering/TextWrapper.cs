@@ -45,14 +45,14 @@ namespace NorbeRa.Rendering
 
                 // determine a baseline for the font and the bounds allowed
                 baseLineSize = new Size(maxLineSize.Width, minLineSize.Height);
-                averageCharWidth = (double)baseLineSize.Width / (double)TextRenderingConstants.TestString.Length;
+                averageCharWidth = (double)baseLineSize.Width / TextRenderingConstants.TestString.Length;
             }
             
             foreach(var line in SplitText(text))
             {
                 foreach(var wrappedLine in WrapLine(font, baseLineSize, averageCharWidth, line, bounds))
                 {
-                    maxWidth = Math.Max((double)(wrappedLine.Length) * averageCharWidth, maxWidth);
+                    maxWidth = Math.Max(wrappedLine.Length * averageCharWidth, maxWidth);
                     lines.Add(wrappedLine);
                 }
             }
@@ -60,7 +60,7 @@ namespace NorbeRa.Rendering
             var lineHeight = baseLineSize.Height;
             var fittedHeight = (lines.Count * lineHeight);
             
-            return(string.Join("\r\n", lines), maxWidth, (double)fittedHeight);
+            return(string.Join("\r\n", lines), maxWidth, fittedHeight);
         }
 
         string[] WrapLine(
@@ -79,7 +79,7 @@ namespace NorbeRa.Rendering
             do
             {
                 // test size of workingLine
-                var requiredSize = new Size((int)(averageCharWidth * (double)workingLine.Length), baseLineSize.Height);
+                var requiredSize = new Size((int)(averageCharWidth * workingLine.Length), baseLineSize.Height);
                 
                 // if it doesn't fit, remove characters to the right to the next block of text
                 // spaces and try again
