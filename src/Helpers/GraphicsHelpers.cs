@@ -32,8 +32,8 @@ namespace NorbeRa.Helpers {
             int[] tempR = new int[total];
             int[] tempG = new int[total];
             int[] tempB = new int[total];
-            int[] indicesX = new int[Math.Max(width, height)];
-            int[] indicesY = new int[Math.Max(width, height)];
+            int[] enteringIndices = new int[Math.Max(width, height)];
+            int[] leavingIndices = new int[Math.Max(width, height)];
             int[] lookup = new int[256 * diameter];
 
             for (int i = 0; i < 256 * diameter; i++) {
@@ -62,12 +62,12 @@ namespace NorbeRa.Helpers {
                     tempB[n] = lookup[sumB];
 
                     if (y == 0) {
-                        indicesX[x] = Math.Min(x + radius + 1, lastX);
-                        indicesY[x] = Math.Max(x - radius, 0);
+                        enteringIndices[x] = Math.Min(x + radius + 1, lastX);
+                        leavingIndices[x] = Math.Max(x - radius, 0);
                     }
 
-                    int p1 = *(((int*)srcData.Scan0) + (y * stride) + indicesX[x]);
-                    int p2 = *(((int*)srcData.Scan0) + (y * stride) + indicesY[x]);
+                    int p1 = *(((int*)srcData.Scan0) + (y * stride) + enteringIndices[x]);
+                    int p2 = *(((int*)srcData.Scan0) + (y * stride) + leavingIndices[x]);
 
                     sumR += ((p1 & 0xFF0000) - (p2 & 0xFF0000)) >> 16;
                     sumG += ((p1 & 0xFF00) - (p2 & 0xFF00)) >> 8;
@@ -100,12 +100,12 @@ namespace NorbeRa.Helpers {
                     *pixel = unchecked((int)0xFF000000) | (lookup[sumR] << 16) | (lookup[sumG] << 8) | lookup[sumB];
 
                     if (x == 0) {
-                        indicesX[y] = Math.Min(y + radius + 1, lastY) * width;
-                        indicesY[y] = Math.Max(y - radius, 0) * width;
+                        enteringIndices[y] = Math.Min(y + radius + 1, lastY) * width;
+                        leavingIndices[y] = Math.Max(y - radius, 0) * width;
                     }
 
-                    int i1 = x + indicesX[y];
-                    int i2 = x + indicesY[y];
+                    int i1 = x + enteringIndices[y];
+                    int i2 = x + leavingIndices[y];
 
                     sumR += tempR[i1] - tempR[i2];
                     sumG += tempG[i1] - tempG[i2];
