@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using NorbeRa.AutoUpdate;
 using NorbeRa.Configuration;
 using NorbeRa.Helpers;
@@ -19,8 +20,9 @@ namespace NorbeRa.Overlays
         private List<string> m_messages;
         private volatile bool m_enabled;
 
-        // Internal caching to reduce CPU usage.
-        private Dictionary<Size, Bitmap> m_cachedBitmaps;
+        // Internal caching to reduce CPU usage: the last message drawn, at its size.
+        private string m_cachedMessage;
+        private Bitmap m_cachedBitmap;
 
         public Alert()
             : base(125, AutoUpdateMode.Automatic)
@@ -29,8 +31,6 @@ namespace NorbeRa.Overlays
 
             this.m_messages = new List<string>();
             this.m_enabled = false;
-
-            this.m_cachedBitmaps = new Dictionary<Size, Bitmap>();
         }
 
         public bool AddMessage(string message)
@@ -104,11 +104,11 @@ namespace NorbeRa.Overlays
                 width,
                 height * 0.9f);
 
+            string[] messages = this.AllMessages;
             if (this.SelectedItem >= 0 &&
-                this.m_messages != null &&
-                this.SelectedItem < this.m_messages.Count)
+                this.SelectedItem < messages.Length)
             {
-                string message = this.m_messages[this.SelectedItem];
+                string message = messages[this.SelectedItem];
 
                 Bitmap textDrawingSurface = null;
 
@@ -117,15 +117,18 @@ namespace NorbeRa.Overlays
                 Font font = DetermineFontSize(ref textRect, message, graphics, out fullWidth);
 
                 Size bitmapSize = new Size(fullWidth, (int)textRect.Height);
-                if (this.m_cachedBitmaps.ContainsKey(bitmapSize))
+                if (message == this.m_cachedMessage && this.m_cachedBitmap.Size == bitmapSize)
                 {
-                    // We've created a bitmap of the EXACT requried size - reuse it!
-                    textDrawingSurface = this.m_cachedBitmaps[bitmapSize];
+                    // We've created a bitmap of this message at the EXACT requried size - reuse it!
+                    textDrawingSurface = this.m_cachedBitmap;
                 }
                 else
                 {
+                    if (this.m_cachedBitmap != null)
+                        this.m_cachedBitmap.Dispose();
                     textDrawingSurface = new Bitmap(bitmapSize.Width, bitmapSize.Height);
-                    this.m_cachedBitmaps[bitmapSize] = textDrawingSurface;
+                    this.m_cachedBitmap = textDrawingSurface;
+                    this.m_cachedMessage = message;
 
                     // Render to bitmap.
                     StringFormat format = StringFormat.GenericTypographic;
@@ -152,14 +155,16 @@ namespace NorbeRa.Overlays
                             format);
                     }
                 }
+                font.Dispose();
 
                 // Work out where the scrolling text goes.
                 RectangleF textDrawingRect = DoScrolling(graphics, textRect, message, fullWidth, state);
 
                 // Render to graphics.
-                graphics.FillRectangle(new SolidBrush(NorbeRaSystem.Options.OverlayOptions.BackgroundColour), fullRect);
+                using (SolidBrush background = new SolidBrush(NorbeRaSystem.Options.OverlayOptions.BackgroundColour))
+                    graphics.FillRectangle(background, fullRect);
 
-                graphics.Clip = new Region(textDrawingRect);
+                graphics.SetClip(textDrawingRect);
                 graphics.DrawImage(textDrawingSurface, textDrawingRect);
             }
         }
@@ -190,7 +195,7 @@ namespace NorbeRa.Overlays
         {
             Alert clone = new Alert();
 
-            clone.m_messages = new List<string>(this.m_messages);
+            clone.m_messages = new List<string>(this.AllMessages);
             clone.Enabled = this.Enabled;
 
             base.CloneBaseItems(clone);
@@ -215,7 +220,7 @@ namespace NorbeRa.Overlays
             }
 
             Alert otherAlert = (other as Alert);
-            if (otherAlert.AllMessages.Length != this.AllMessages.Length)
+            if (!otherAlert.AllMessages.SequenceEqual(this.AllMessages))
             {
                 return false;
             }
@@ -242,6 +247,7 @@ namespace NorbeRa.Overlays
                     NorbeRaSystem.Options.OverlayOptions.FontStyle);
 
                 SizeF fullSize = g.MeasureString(fullMessage, testFont, Int32.MaxValue, StringFormat.GenericDefault);
+                testFont.Dispose();
 
                 if (fullSize.Height >= textRect.Height)
                 {

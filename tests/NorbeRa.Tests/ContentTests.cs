@@ -194,6 +194,32 @@ namespace NorbeRa.Tests
         }
 
         [Fact]
+        public void AnAlertDrawsEachMessageOfTheSameSizeAndEqualsOnlyTheSameMessages()
+        {
+            var alert = new Alert();
+            alert.AddMessage("Room 12");
+            alert.AddMessage("Room 21");
+            Func<int, List<Color>> draw = selected =>
+            {
+                alert.SelectedItem = selected;
+                var state = new Dictionary<string, object> { { Alert.AlertScrollingFlagName, true }, { Alert.AlertScrollingRectName, new RectangleF(100, 0, 0, 0) } };
+                using (var bitmap = new Bitmap(400, 300))
+                {
+                    using (var graphics = Graphics.FromImage(bitmap))
+                        alert.DrawToImage(graphics, state);
+                    return Enumerable.Range(0, 400).Select(x => bitmap.GetPixel(x, 15)).ToList();
+                }
+            };
+            Assert.NotEqual(draw(0), draw(1));
+
+            var other = new Alert();
+            other.AddMessage("Room 12");
+            other.AddMessage("Room 13");
+            Assert.False(alert.Equals(other));
+            Assert.True(alert.Equals((IContentItem)alert.Clone()));
+        }
+
+        [Fact]
         public void TheUnlicensedOverlayDrawsItsText()
         {
             using (var bitmap = new Bitmap(400, 300))
