@@ -42,7 +42,8 @@ namespace NorbeRa
 
             do
             {
-                m_baseFont = new Font(m_textOptions.FontName, m_optimalFontSize);
+                DisposeFonts();
+                m_baseFont = new Font(m_textOptions.FontName, m_optimalFontSize, m_textOptions.FontStyle);
 
                 BuildLineMap(document);
 
@@ -58,6 +59,7 @@ namespace NorbeRa
             } while (!allFits && m_optimalFontSize > 0.5f);
 
             RenderLineMap();
+            DisposeFonts();
         }
         #endregion
 
@@ -222,6 +224,7 @@ namespace NorbeRa
                                                                                      charBlock.LastCharToUse - charBlock.FirstCharToUse);
                     RectangleF renderRect = new RectangleF(location, new SizeF(charBlock.Width, line.Size.Height));
                     GraphicsHelpers.DrawString(m_graphics, charsToUse, charBlock.Font, renderRect, m_textOptions, brush, InitialiseStringFormat());
+                    brush.Dispose();
                     location.X += charBlock.Width;
                 }
                 location.X = 0;
@@ -240,6 +243,7 @@ namespace NorbeRa
 
             float size = m_baseFont.Size;
             Font charBlockFont = new Font(m_baseFont.FontFamily, size, newStyle, GraphicsUnit.Point);
+            m_blockFonts.Add(charBlockFont);
             return charBlockFont;
         }
         private Brush DetermineBrush(RtfDocument rtfDocument, RtfCharacter rtfCharBlock)
@@ -349,6 +353,7 @@ namespace NorbeRa
                 candidateFontSize += 0.2F;
                 Font font = new Font(m_textOptions.FontName, candidateFontSize, m_textOptions.FontStyle);
                 actualHeight = m_graphics.MeasureString("Aj", font).Height;
+                font.Dispose();
             }
             return candidateFontSize;
         }
@@ -376,6 +381,13 @@ namespace NorbeRa
             }
 
             return parts;
+        }
+        private void DisposeFonts()
+        {
+            m_blockFonts.ForEach(font => font.Dispose());
+            m_blockFonts.Clear();
+            if (m_baseFont != null)
+                m_baseFont.Dispose();
         }
         private StringFormat InitialiseStringFormat()
         {
@@ -458,6 +470,7 @@ namespace NorbeRa
         private RectangleF m_bounds;
         private Graphics m_graphics;
         private Font m_baseFont;
+        private List<Font> m_blockFonts = new List<Font>();
         private float m_maxDescenderHeight;
         private float m_maxAscenderHeight;
         private float m_optimalFontSize;

@@ -90,6 +90,9 @@ namespace NorbeRa.Tests
             for (int styled = 1; styled < 5; styled++)
                 Assert.NotEqual(plain, Pixels(parts[styled], c => c.A > 128));
             Assert.True(Pixels(parts[5], IsBlue).Count > 20);
+
+            using (Bitmap bold = Draw(200, 60, g => new Rtf2Bitmap(g, new TextOptions { FontHeight = 60, FontStyle = FontStyle.Bold }, new RectangleF(0, 0, 200, 60)).RenderText(rtf, 0)))
+                Assert.True(Pixels(bold, c => c.A > 128).Count > plain.Count * 1.2);
         }
 
         [Fact]
