@@ -33,6 +33,7 @@ namespace NorbeRa
             FitTextToAvailableSpace(text, ref initialFontSize, out totalSize, out drawFont);
             PointF topLeft = CalculateTextTopLeft(ref totalSize);
             DrawText(text, drawFont, ref totalSize, ref topLeft);
+            drawFont.Dispose();
         }
 
         #region utility functions
@@ -55,6 +56,7 @@ namespace NorbeRa
                 fontSize += 0.2f;
                 Font testFont = new Font(m_textOptions.FontName, fontSize, m_textOptions.FontStyle);
                 fontHeight = m_graphics.MeasureString("Aj", testFont).Height;
+                testFont.Dispose();
             }
 
             return fontSize;
@@ -64,8 +66,11 @@ namespace NorbeRa
         {
             int boundsWidth = (int)(m_bounds.Width * 0.9f);
             float boundsHeight = m_bounds.Height * 0.9f;
+            drawFont = null;
             do
             {
+                if (drawFont != null)
+                    drawFont.Dispose();
                 drawFont = new Font(m_textOptions.FontName, fontSize, m_textOptions.FontStyle);
                 fullSize = m_graphics.MeasureString(text, drawFont, boundsWidth);
                 if (fullSize.Height > boundsHeight)

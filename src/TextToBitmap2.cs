@@ -95,6 +95,7 @@ namespace NorbeRa
             PointF topLeft = CalculateTextTopLeft(ref size);
 
             GraphicsHelpers.DrawString(m_graphics, wrappedText, font, new RectangleF(topLeft, size), m_textOptions);
+            font.Dispose();
         }
 
         /// <summary>
@@ -121,6 +122,8 @@ namespace NorbeRa
 
             while (!sizeFound)
             {
+                if (font != null)
+                    font.Dispose();
                 font = new Font(m_textOptions.FontName, (float)Math.Max(2, Math.Floor(fontHeight)), m_textOptions.FontStyle);
                 if (m_textOptions.WrapText)
                 {
@@ -199,6 +202,7 @@ namespace NorbeRa
                 fontSizeGuess = (maxAllowedFontSize + minAllowableFontSize) / 2f;
                 Font testFont = new Font(m_textOptions.FontName, fontSizeGuess, m_textOptions.FontStyle);
                 int measuredStringHeight = m_textMeasurer.MeasureText(testFont, TextRenderingConstants.TestString, typeface).Height;
+                testFont.Dispose();
 
                 // Stop if this interval is no longer valid
                 if (!(minAllowableFontSize >= MinAllowableFontSize) || !(maxAllowedFontSize <= MaxAllowableFontSize))

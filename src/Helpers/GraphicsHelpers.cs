@@ -142,13 +142,19 @@ namespace NorbeRa.Helpers {
                 Pen strokePen = new Pen(options.OutlineColour, options.OutlineWidth * 2);
                 strokePen.LineJoin = LineJoin.Round;
                 graphics.DrawPath(strokePen, path);
+                strokePen.Dispose();
             }
 
+            bool ownsForeground = foreground == null;
             if (foreground == null) {
                 foreground = new SolidBrush(options.FontColour);
             }
 
             graphics.FillPath(foreground, path);
+            path.Dispose();
+            if (ownsForeground) {
+                foreground.Dispose();
+            }
         }
 
         private static void DrawShadow(Graphics graphics, string text, Font font, RectangleF bounds, Configuration.TextOptions options, StringFormat format, float emSize) {
@@ -168,7 +174,10 @@ namespace NorbeRa.Helpers {
                 Pen shadowStrokePen = new Pen(shadowColour, options.OutlineWidth * 2);
                 shadowStrokePen.LineJoin = LineJoin.Round;
                 graphics.DrawPath(shadowStrokePen, shadow);
-                graphics.FillPath(new SolidBrush(shadowColour), shadow);
+                shadowStrokePen.Dispose();
+                using (SolidBrush shadowBrush = new SolidBrush(shadowColour))
+                    graphics.FillPath(shadowBrush, shadow);
+                shadow.Dispose();
             }
         }
 
@@ -190,7 +199,7 @@ namespace NorbeRa.Helpers {
                     }
                     else if (height < graphics.VisibleClipBounds.Height) {
                         height = (int) graphics.VisibleClipBounds.Height;
-                        width = (int) (height / aspectRatio);
+                        width = (int) (height * aspectRatio);
                     }
                 }
             }
