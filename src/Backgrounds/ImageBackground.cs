@@ -25,7 +25,8 @@ namespace NorbeRa.Backgrounds
                 return;
             }
 
-            m_image = Image.FromFile(path);
+            using (Image picture = Image.FromFile(path))
+                m_image = new Bitmap(picture);
         }
 
         public string Name
