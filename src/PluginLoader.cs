@@ -107,6 +107,7 @@ namespace NorbeRa
                     else
                     {
                         installPath = appSubKey.GetValue(Constants.AppInstallPathKey) as string;
+                        appSubKey.Close();
                     }
                 }
                 catch (Exception ex)

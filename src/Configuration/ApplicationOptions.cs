@@ -78,7 +78,7 @@ namespace NorbeRa.Configuration {
 
                     var serializer = new XmlSerializer(typeof(ApplicationOptions));
 
-                    using (var stream = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite)) {
+                    using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read)) {
                         result = serializer.Deserialize(stream) as ApplicationOptions;
                     }
                 }

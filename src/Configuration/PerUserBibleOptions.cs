@@ -93,8 +93,9 @@ namespace NorbeRa.Configuration {
         /// Loads the bible selection options.
         /// </summary>
         private void LoadBibleSelectionOptions() {
-            string options =
-                    NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.BibleSelectionOptionsRegValue) as string;
+            string options;
+            using (RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(false))
+                options = registry.GetValue(Constants.BibleSelectionOptionsRegValue) as string;
 
             ReadOptionsFromString(options);
         }
@@ -106,9 +107,10 @@ namespace NorbeRa.Configuration {
             Logger.Log(Level.Debug, "ENTER: SaveBibleSelectionOptions");
 
             try {
-                var registry = NorbeRaSystem.OpenUsersRegistryKey(true);
-                string selectionOptions = string.Format("{0}|{1}|{2}|{3}", PrimaryBibleName, SecondaryBibleName ?? string.Empty, Orientation, OneVersePerSlide);
-                registry.SetValue(Constants.BibleSelectionOptionsRegValue, selectionOptions);
+                using (var registry = NorbeRaSystem.OpenUsersRegistryKey(true)) {
+                    string selectionOptions = string.Format("{0}|{1}|{2}|{3}", PrimaryBibleName, SecondaryBibleName ?? string.Empty, Orientation, OneVersePerSlide);
+                    registry.SetValue(Constants.BibleSelectionOptionsRegValue, selectionOptions);
+                }
             } finally {
                 Logger.Log(Level.Debug, "EXIT: SaveBibleSelectionOptions");
             }
@@ -120,7 +122,9 @@ namespace NorbeRa.Configuration {
         /// <param name="options">The options.</param>
         private void ReadOptionsFromString(string options) {
             try {
-                string selectionOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.BibleSelectionOptionsRegValue) as string;
+                string selectionOptions;
+                using (RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(false))
+                    selectionOptions = registry.GetValue(Constants.BibleSelectionOptionsRegValue) as string;
 
                 if (!string.IsNullOrEmpty(selectionOptions)) {
                     string[] parsedOptions = selectionOptions.Split(new char[] {'|'});

@@ -91,7 +91,7 @@ namespace NorbeRa.Configuration {
                     for (var partLoop = 0; partLoop < boundsParts.Length; partLoop++) {
                         int part;
                         if (!int.TryParse(boundsParts[partLoop], out part)) {
-                            return bounds;
+                            return new List<int>();
                         }
 
                         bounds.Add(part);
@@ -241,9 +241,10 @@ namespace NorbeRa.Configuration {
             Logger.Log(Level.Debug, "ENTER: SaveUserSearchOptions");
 
             try {
-                RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(true);
-                string searchoptions = string.Format("{0}|{1}", searchMode, propertiesOptionIndex);
-                registry.SetValue(Constants.SongSearchOptionsRegValue, searchoptions);
+                using (RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(true)) {
+                    string searchoptions = string.Format("{0}|{1}", searchMode, propertiesOptionIndex);
+                    registry.SetValue(Constants.SongSearchOptionsRegValue, searchoptions);
+                }
             } catch (Exception ex) {
                 Logger.Log(Level.Error, "Unable to save user's search options. {0}", ex.Message);
             } finally {
@@ -263,7 +264,9 @@ namespace NorbeRa.Configuration {
             Logger.Log(Level.Debug, "ENTER: LoadUserSearchOptions");
 
             try {
-                string searchOptions = NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.SongSearchOptionsRegValue) as string;
+                string searchOptions;
+                using (RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(false))
+                    searchOptions = registry.GetValue(Constants.SongSearchOptionsRegValue) as string;
 
                 if (!string.IsNullOrEmpty(searchOptions)) {
                     string[] parsedOptions = searchOptions.Split(new char[] {'|'});
@@ -299,7 +302,8 @@ namespace NorbeRa.Configuration {
                 Logger.Log(Level.Debug, "ENTER: get_HideDisplayWarningFlag");
 
                 try {
-                    return (int)NorbeRaSystem.OpenUsersRegistryKey(false).GetValue(Constants.HideDisplayWarningFlagRegValue, 0) == 1;
+                    using (RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(false))
+                        return (int)registry.GetValue(Constants.HideDisplayWarningFlagRegValue, 0) == 1;
                 } catch (Exception ex) {
                     Logger.Log(Level.Error, "Unable to read user's live dispay options. {0}", ex.Message);
                 } finally {
@@ -312,7 +316,8 @@ namespace NorbeRa.Configuration {
                 Logger.Log(Level.Debug, "ENTER: set_HideDisplayWarningFlag");
 
                 try {
-                    NorbeRaSystem.OpenUsersRegistryKey(true).SetValue(Constants.HideDisplayWarningFlagRegValue, value ? 1 : 0, RegistryValueKind.DWord);
+                    using (RegistryKey registry = NorbeRaSystem.OpenUsersRegistryKey(true))
+                        registry.SetValue(Constants.HideDisplayWarningFlagRegValue, value ? 1 : 0, RegistryValueKind.DWord);
                 } catch (Exception ex) {
                     Logger.Log(Level.Error, "Unable to read user's live dispay options. {0}", ex.Message);
                 } finally {

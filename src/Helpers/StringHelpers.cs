@@ -70,7 +70,7 @@ namespace NorbeRa.Helpers {
                 int endLoop = input.Length - 1;
 
                 while ((endLoop >= 0) && Char.IsDigit(input[endLoop])) {
-                    number += (input[endLoop] - '0') * (int) Math.Pow(10, loop);
+                    number = checked(number + (input[endLoop] - '0') * (int) Math.Pow(10, loop));
                     endLoop--;
                     loop++;
                 }

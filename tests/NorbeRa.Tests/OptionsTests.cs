@@ -49,6 +49,8 @@ namespace NorbeRa.Tests
             Assert.Equal(Color.FromArgb(100, 1, 2, 3), loaded.OverlayOptions.BackgroundColour);
             Assert.Equal(TextAlignment.Bottom, loaded.OverlayOptions.Alignment);
             Assert.Equal(9, loaded.MultimediaOptions.AutoUpdateFrequency);
+            using (new FileStream(OptionsFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal(9, ApplicationOptions.LoadFromDisk().MultimediaOptions.AutoUpdateFrequency);
         }
 
         [Fact]
@@ -92,8 +94,12 @@ namespace NorbeRa.Tests
             Assert.True(user.HideDisplayWarningFlag);
 
             using (RegistryKey key = NorbeRaSystem.OpenUsersRegistryKey(true))
+            {
                 key.SetValue("SongColumnWidths", "120;wide");
+                key.SetValue("Main", "10,20,wide,400");
+            }
             Assert.Null(user.GetSongViewColumnWidths());
+            Assert.Empty(user.GetFormBounds("Main"));
         }
 
         [Fact]
@@ -168,6 +174,8 @@ namespace NorbeRa.Tests
             Assert.True("Offset -12 ".EndsWithNumber(out number));
             Assert.Equal(-12, number);
             Assert.False("Psalm".EndsWithNumber(out _));
+            Assert.False("Track 3000000000".EndsWithNumber(out _));
+            Assert.False("Track 12345678901".EndsWithNumber(out _));
             Assert.False("".EndsWithNumber(out _));
 
             Assert.Equal("AmazingGrace\r\n", "Amazing\u0001Grace\uFEFF\r\n".CleanupString());
