@@ -346,6 +346,7 @@ namespace NorbeRa.BibleSupport
 				}
 
 				this.m_installedBibles.Add(newBible);
+				this.SortInstalledBibles();
 				installedBible = newBible;
 
 				return true;
@@ -359,8 +360,14 @@ namespace NorbeRa.BibleSupport
 
 				throw;
 			}
-			catch
+			catch (Exception ex)
 			{
+				if (File.Exists(installedBiblePath))
+				{
+					File.Delete(installedBiblePath);
+				}
+
+				reason = ex.Message;
 				return false;
 			}
 		}

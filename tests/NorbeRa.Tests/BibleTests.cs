@@ -93,6 +93,9 @@ namespace NorbeRa.Tests
             Assert.Equal(new Version(1, 1, 0), newer.Version);
             Assert.Equal(new[] { newer }, manager.InstalledBibles);
             Assert.Equal(new[] { "TST-1-1-0.xml" }, Directory.GetFiles(UserBibles).Select(Path.GetFileName));
+            Assert.True(manager.InstallBible(WriteBible("ABC-1-0-0.xml", "ABC", "Another Bible"), out IBible another, out _));
+            Assert.Equal(new[] { another, newer }, manager.InstalledBibles);
+            Assert.True(manager.UninstallBible(another));
 
             Assert.True(manager.UninstallBible(newer));
             Assert.Empty(manager.InstalledBibles);
