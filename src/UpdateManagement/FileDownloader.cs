@@ -75,9 +75,12 @@ namespace NorbeRa.UpdateManagement
 
 			client.DownloadFileAsync(new Uri(uri), tempFilePath);
 			downloadDoneEvt.WaitOne();
+			downloadDoneEvt.Close();
+			client.Dispose();
 
 			if (!downloadOk)
 			{
+				CleanupTempDownloadFile(tempFilePath);
 				if (error != null)
 					throw error;
 				throw new IOException("The download could not be completed.");

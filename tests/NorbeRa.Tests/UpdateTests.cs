@@ -105,7 +105,9 @@ namespace NorbeRa.Tests
                 Assert.Same(notExpectingTheEnd, await Task.WhenAny(notExpectingTheEnd, Task.Delay(5000)));
                 FileDownloader.CleanupTempDownloadFile(await notExpectingTheEnd);
 
+                string[] temporaryFiles = Directory.GetFiles(Path.GetTempPath(), "*.tmp");
                 Assert.Throws<WebException>(() => FileDownloader.DownloadFile(Host + "/dodownload.php?file=missing.xml", 10, null));
+                Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*.tmp").Except(temporaryFiles));
             }
             finally
             {
