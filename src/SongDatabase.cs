@@ -242,6 +242,7 @@ namespace NorbeRa
 				{
 					Logger.Log("Unable to save songs database while deleting a song");
 					Logger.Log(ex.ToString());
+					throw;
 				}
 			}
 		}
@@ -306,6 +307,7 @@ namespace NorbeRa
 			{
 				Logger.Log("Failed to remove songs with the property '{0}' from the database", propertyName);
 				Logger.Log(ex.ToString());
+				throw;
 			}
 
 
