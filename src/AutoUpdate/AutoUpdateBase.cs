@@ -50,6 +50,7 @@ namespace NorbeRa.AutoUpdate
 
                     switch (m_updateMode)
                     {
+                        case AutoUpdateMode.Dual:
                         case AutoUpdateMode.Automatic:
                             Start();
                             break;

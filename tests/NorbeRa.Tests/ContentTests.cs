@@ -123,6 +123,9 @@ namespace NorbeRa.Tests
             Assert.Equal(0, slideshow.SelectedItem);
             Assert.Equal(1, updates);
             Assert.Equal(new[] { "red.png", "blue.png" }, slideshow.Items);
+            slideshow.UpdateMode = AutoUpdateMode.Dual;
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => updates > 1, 2000));
+            slideshow.UpdateMode = AutoUpdateMode.Manual;
 
             var schedule = new Schedule();
             schedule.Items.Add(slideshow);
