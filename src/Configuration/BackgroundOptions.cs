@@ -156,7 +156,7 @@ namespace NorbeRa.Configuration {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return Type.GetHashCode();
         }
         #endregion
     }

@@ -163,6 +163,7 @@ namespace NorbeRa.Tests
                 Assert.Equal(BackgroundType.Picture, options.Type);
                 Assert.IsType<ImageBackground>(options.DefaultBackground);
                 Assert.Equal(picture, options.Clone().PicturePath);
+                Assert.Equal(options.GetHashCode(), options.Clone().GetHashCode());
 
                 options.Colour = Color.Green;
                 Assert.Equal(BackgroundType.SolidColour, options.Type);
