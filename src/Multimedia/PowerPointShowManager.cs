@@ -349,7 +349,7 @@ namespace NorbeRa.Multimedia
         {
             try
             {
-                if ((m_imageCache.Length < m_current + 1) || (m_imageCache[m_current] == null) || (m_imageCache[m_current].Size != graphics.VisibleClipBounds.Size))
+                if (!m_isViewer && ((m_imageCache.Length < m_current + 1) || (m_imageCache[m_current] == null) || (m_imageCache[m_current].Size != graphics.VisibleClipBounds.Size)))
                 {
                     if (!m_isViewer)
                         this.CacheSlideBitmap(graphics);
@@ -640,7 +640,8 @@ namespace NorbeRa.Multimedia
         /// <param name="graphics">The System.Drawing.Graphics object being used to render the show</param>
         private void CacheSlideBitmap(Graphics graphics)
         {
-            string tempPath = Path.ChangeExtension(Path.GetTempFileName(), "png");
+            string tempFile = Path.GetTempFileName();
+            string tempPath = Path.ChangeExtension(tempFile, "png");
             try
             {
                 m_presentation.Slides[m_current + 1].Export(
@@ -650,12 +651,15 @@ namespace NorbeRa.Multimedia
                     (int)graphics.VisibleClipBounds.Height);
 
                 byte[] pngBytes = File.ReadAllBytes(tempPath);
+                if (m_imageCache[m_current] != null)
+                    m_imageCache[m_current].Dispose();
                 m_imageCache[m_current] = Image.FromStream(new MemoryStream(pngBytes));
             }
             finally
             {
                 if (File.Exists(tempPath)) 
                     File.Delete(tempPath);
+                File.Delete(tempFile);
             }
         }
 
@@ -668,6 +672,7 @@ namespace NorbeRa.Multimedia
                 if (key != null)
                 {
                     string installPath = key.GetValue("Path") as string;
+                    key.Close();
                     if (installPath != null) return installPath;
                 }
             }

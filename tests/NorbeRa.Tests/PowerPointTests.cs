@@ -62,8 +62,10 @@ namespace NorbeRa.Tests
             using (var graphics = Graphics.FromImage(bitmap))
             {
                 graphics.Clear(Color.Red);
+                string[] temporaryFiles = Directory.GetFiles(Path.GetTempPath(), "*.tmp");
                 show.DrawToImage(graphics, null);
                 Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(10, 10).ToArgb());
+                Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*.tmp").Except(temporaryFiles));
             }
 
             show.SlideshowMode = PowerPointShowMode.Manual;
@@ -119,6 +121,19 @@ namespace NorbeRa.Tests
             Assert.True(isViewer);
             PowerPointShowManager show = PowerPointShowManager.LoadPresentation(file);
             Assert.Equal(new[] { "Easter" }, show.Items);
+            var log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
+            try
+            {
+                using (var bitmap = new Bitmap(64, 48))
+                using (var graphics = Graphics.FromImage(bitmap))
+                    show.DrawToImage(graphics, null);
+                Assert.DoesNotContain(log.PopAllEvents(), e => e.Level == log4net.Core.Level.Error);
+            }
+            finally
+            {
+                log4net.LogManager.GetRepository().ResetConfiguration();
+            }
 
             var schedule = new Schedule();
             schedule.Items.Add(show);
