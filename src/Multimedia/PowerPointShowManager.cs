@@ -349,7 +349,7 @@ namespace NorbeRa.Multimedia
         {
             try
             {
-                if (!m_isViewer && ((m_imageCache.Length < m_current + 1) || (m_imageCache[m_current] == null) || (m_imageCache[m_current].Size != graphics.VisibleClipBounds.Size)))
+                if ((m_imageCache == null) || (m_imageCache.Length < m_current + 1) || (m_imageCache[m_current] == null) || (m_imageCache[m_current].Size != graphics.VisibleClipBounds.Size))
                 {
                     if (!m_isViewer)
                         this.CacheSlideBitmap(graphics);
